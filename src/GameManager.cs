@@ -6,6 +6,7 @@ using ExitGames.Client.Photon;
 using System.Linq;
 using UnityEngine.UI;
 using TMPro;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 public class GameManager : MonoBehaviourPunCallbacks
 {

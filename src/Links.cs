@@ -1,4 +1,3 @@
-using DesignPatterns.ObjectPools.ComplexObjectPool;
 using Photon.Pun;
 using TMPro;
 using UnityEngine;

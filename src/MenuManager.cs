@@ -1,5 +1,4 @@
 using DG.Tweening;
-using DesignPatterns.ObjectPools.ComplexObjectPool;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.UI;

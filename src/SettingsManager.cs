@@ -83,15 +83,15 @@ public class SettingsManager : MonoBehaviour
 			{
                 switch (setting.GetSettingType())
                 {
-                    case SettingType.FLOAT:
+                    case SettingType.Slider:
                         properties[setting.propertyName] = PlayerPrefs.GetFloat(string.Format("settings.{0}", setting.propertyName));
                         setting.slider.value = (float)properties[setting.propertyName];
                         break;
-                    case SettingType.BOOL:
+                    case SettingType.Toggle:
                         properties[setting.propertyName] = LoadBoolSetting(string.Format("settings.{0}", setting.propertyName));
                         setting.toggle.isOn = (bool)properties[setting.propertyName];
                         break;
-                    case SettingType.SELECTION:
+                    case SettingType.Dropdown:
                         properties[setting.propertyName] = PlayerPrefs.GetInt(string.Format("settings.{0}", setting.propertyName));
                         setting.dropdown.value = (int)properties[setting.propertyName];
                         break;
@@ -101,13 +101,13 @@ public class SettingsManager : MonoBehaviour
             {
                 switch (setting.GetSettingType())
                 {
-                    case SettingType.FLOAT:
+                    case SettingType.Slider:
                         properties[setting.propertyName] = setting.slider.value;
                         break;
-                    case SettingType.BOOL:
+                    case SettingType.Toggle:
                         properties[setting.propertyName] = setting.toggle.isOn;
                        break;
-                    case SettingType.SELECTION:
+                    case SettingType.Dropdown:
                         properties[setting.propertyName] = setting.dropdown.value;
                         break;
                 }
@@ -225,13 +225,13 @@ public class SettingsManager : MonoBehaviour
         {
             switch (setting.GetSettingType())
             {
-                case SettingType.FLOAT:
+                case SettingType.Slider:
                     setting.slider.onValueChanged.AddListener(delegate { OnSettingChanged(setting); });
                     break;
-                case SettingType.BOOL:
+                case SettingType.Toggle:
                     setting.toggle.onValueChanged.AddListener(delegate { OnSettingChanged(setting); });
                     break;
-                case SettingType.SELECTION:
+                case SettingType.Dropdown:
                     setting.dropdown.onValueChanged.AddListener(delegate { OnSettingChanged(setting); });
                     break;
             }
@@ -272,15 +272,15 @@ public class SettingsManager : MonoBehaviour
     {
         switch (setting.GetSettingType())
         {
-            case SettingType.FLOAT:
+            case SettingType.Slider:
                 PlayerPrefs.SetFloat(string.Format("settings.{0}", setting.propertyName), setting.slider.value);
                 properties[setting.propertyName] = setting.slider.value;
                 break;
-            case SettingType.BOOL:
+            case SettingType.Toggle:
                 SetBoolSetting(string.Format("settings.{0}", setting.propertyName), setting.toggle.isOn);
                 properties[setting.propertyName] = setting.toggle.isOn;
                 break;
-            case SettingType.SELECTION:
+            case SettingType.Dropdown:
                 PlayerPrefs.SetInt(string.Format("settings.{0}", setting.propertyName), setting.dropdown.value);
                 properties[setting.propertyName] = setting.dropdown.value;
                 break;

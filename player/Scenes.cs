@@ -1,0 +1,33 @@
+// The host's part (example): the scenes, built in code as the engine's player would load them,
+// and the prefabs, registered with the engine stand-in.
+using UnityEngine;
+
+public static partial class Scenes
+{
+    public static void Register()
+    {
+        Engine.RegisterScene(0, "Intro", Intro);
+        Engine.RegisterScene(1, "Menu", Menu);
+    }
+
+    /// <summary>Scene 0: the intro's countdown lives on the canvas that PersistentCanvas keeps across loads.</summary>
+    static void Intro()
+    {
+        var canvas = Build.UI("PersistentCanvas");
+        canvas.Add<Canvas>();
+        canvas.Add<PersistentCanvas>();
+        var intro = Build.UI("Intro", canvas.transform);
+        var sequence = intro.Add<IntroSequence>();
+        var skip = Build.Button("Skip", intro.transform, "Skip (5)", sequence, "Skip");
+        skip.onClick.AddPersistentListener(intro, "SetActive", false);
+        sequence.Set("skipTimerText", skip.GetComponentInChildren<TMPro.TMP_Text>());
+    }
+
+    /// <summary>Scene 1: the menu.</summary>
+    static void Menu()
+    {
+        var canvas = Build.UI("PersistentCanvas");
+        canvas.Add<Canvas>();
+        canvas.Add<PersistentCanvas>();
+    }
+}

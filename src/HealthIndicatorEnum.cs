@@ -1,0 +1,7 @@
+public enum HealthIndicatorEnum
+{
+    Default,
+    Drone,
+    Pixel,
+    Determination
+}
