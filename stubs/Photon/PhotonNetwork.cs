@@ -239,7 +239,8 @@ namespace Photon.Pun
                 try
                 {
                     object[] f = codec.Decode(frame, out Op op);
-                    Handle(op, f);
+                    if (op == Op.Joined) Joined(frame);
+                    else Handle(op, f);
                 }
                 catch (Exception e) { Debug.LogException(e); }
             }
@@ -265,9 +266,6 @@ namespace Photon.Pun
                     if (state != State.JoinedLobby) break;
                     List<RoomInfo> list = ((object[])f[1]).Select(e => ToRoomInfo((object[])e)).ToList();
                     Call(t => t.OnRoomListUpdate(list));
-                    break;
-                case Op.Joined:
-                    Joined(f);
                     break;
                 case Op.JoinFailed:
                     state = stateBeforeJoin;
@@ -356,14 +354,20 @@ namespace Photon.Pun
             return p;
         }
 
-        static void Joined(object[] f)
+        static void Joined(byte[] frame)
         {
+            object[] f = codec.Decode(frame, out _);
             var room = new Room { Name = (string)f[0], MaxPlayers = (int)f[1] };
-            Props.Merge(room.CustomProperties, (Hashtable)f[2]);
             LocalPlayer.ActorNumber = (int)f[3];
             room.MasterClientId = (int)f[4];
-            foreach (object[] p in ((object[])f[5]).Cast<object[]>()) AddPlayer(room, (int)p[0], (string)p[1], (Hashtable)p[2]);
+            object[] players = (object[])f[5];
+            foreach (object[] p in players.Cast<object[]>()) AddPlayer(room, (int)p[0], (string)p[1], new Hashtable());
+            // Decoded again now that the players exist, so Player values in the properties resolve.
             CurrentRoom = room;
+            f = codec.Decode(frame, out _);
+            Props.Merge(room.CustomProperties, (Hashtable)f[2]);
+            foreach (object[] p in ((object[])f[5]).Cast<object[]>())
+                if ((int)p[0] != LocalPlayer.ActorNumber) Props.Merge(room.Players[(int)p[0]].CustomProperties, (Hashtable)p[2]);
             state = State.Joined;
             lastViewSubId = 0;
             bool created = creatingRoom;
@@ -728,7 +732,9 @@ namespace Photon.Pun
             {
                 case TVector3: return new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
                 case TQuaternion: return new Quaternion(r.ReadSingle(), r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
-                case TPlayer: return PhotonNetwork.CurrentRoom?.GetPlayer(r.ReadInt32());
+                case TPlayer:
+                    int actor = r.ReadInt32();
+                    return PhotonNetwork.CurrentRoom?.GetPlayer(actor);
             }
             return base.ReadCustom(tag, r);
         }
