@@ -1,5 +1,6 @@
 // The host's part (example): the scenes, built in code as the engine's player would load them,
 // and the prefabs, registered with the engine stand-in.
+using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class Scenes
@@ -23,11 +24,6 @@ public static partial class Scenes
         sequence.Set("skipTimerText", skip.GetComponentInChildren<TMPro.TMP_Text>());
     }
 
-    /// <summary>Scene 1: the menu.</summary>
-    static void Menu()
-    {
-        var canvas = Build.UI("PersistentCanvas");
-        canvas.Add<Canvas>();
-        canvas.Add<PersistentCanvas>();
-    }
+    /// <summary>Scene 1's lobby, room and chat parts, beside the menu's (MenuScene.cs calls it).</summary>
+    static partial void BuildLobby(Transform canvas, Transform mainPage, List<Menu> menus);
 }

@@ -6,9 +6,6 @@ namespace ExitGames.Client.Photon
 {
     public class Hashtable : Dictionary<object, object>
     {
-        public Hashtable() { }
-        public Hashtable(int capacity) : base(capacity) { }
-
         public new object this[object key]
         {
             get { return key != null && TryGetValue(key, out object v) ? v : null; }
@@ -25,10 +22,8 @@ namespace ExitGames.Client.Photon
 
     public enum DebugLevel : byte
     {
-        OFF = 0,
         ERROR = 1,
         WARNING = 2,
-        INFO = 3,
-        ALL = 5
+        INFO = 3
     }
 }

@@ -39,10 +39,17 @@ namespace UnityEngine
         internal static GameObject Prefab(string path)
         {
             if (prefabs.TryGetValue(path, out var p)) return p;
-            if (!prefabBuilders.TryGetValue(path, out var build)) return null;
+            return prefabBuilders.TryGetValue(path, out var build) ? prefabs[path] = BuildAsset(build) : null;
+        }
+
+        /// <summary>Builds an asset, as a prefab file holds one: its objects are in no scene, never
+        /// awake, and are only copied by Instantiate.</summary>
+        public static GameObject BuildAsset(Func<GameObject> build)
+        {
+            bool outer = buildingAsset;
             buildingAsset = true;
-            try { return prefabs[path] = build(); }
-            finally { buildingAsset = false; }
+            try { return build(); }
+            finally { buildingAsset = outer; }
         }
 
         internal static void Register(GameObject go)
@@ -136,6 +143,7 @@ namespace UnityEngine
         internal static void Destroy(Object obj, float t)
         {
             if (obj is null) return;
+            if (t <= 0) obj.destroyPending = true;
             destroyQueue.Add((obj, Time.time + t));
         }
 
@@ -255,7 +263,7 @@ namespace UnityEngine
             foreach (var b in Active().Where(b => !b.started).ToList())
             {
                 b.started = true;
-                if (b.isActiveAndEnabled) Send(b, "Start");
+                if (b.isActiveAndEnabled && !Doomed(b)) Send(b, "Start");
             }
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
             {
@@ -281,6 +289,14 @@ namespace UnityEngine
                 destroyQueue.Remove(d);
                 DestroyNow(d.obj);
             }
+        }
+
+        /// <summary>An object destroyed in the frame it was made in never starts.</summary>
+        static bool Doomed(Behaviour b)
+        {
+            if (b.destroyPending) return true;
+            for (var t = b.transform; t != null; t = t.parent) if (t.gameObject.destroyPending) return true;
+            return false;
         }
 
         static List<Behaviour> Active() => behaviours.Where(b => b is MonoBehaviour && !b.destroyed && b.isActiveAndEnabled).ToList();

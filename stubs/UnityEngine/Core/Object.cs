@@ -14,7 +14,7 @@ namespace UnityEngine
     {
         static int nextId;
         readonly int id = ++nextId;
-        internal bool destroyed;
+        internal bool destroyed, destroyPending;
         string objectName;
 
         public virtual string name { get => objectName; set => objectName = value; }
