@@ -3,17 +3,17 @@ using UnityEngine;
 public class Hackable : MonoBehaviour
 {
     /// <summary>
-    /// Holds an index that the empty lifecycle methods do not yet use.
+    /// The index this hackable got when it registered with HacksManager.
     /// </summary>
     private int index;
 
     private void Start()
     {
-        
+        index = HacksManager.Instance.RegisterHackable(gameObject);
     }
 
     private void OnDestroy()
     {
-        
+        HacksManager.Instance.DeregisterHackable(gameObject);
     }
 }

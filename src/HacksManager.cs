@@ -43,6 +43,7 @@ public class HacksManager : MonoBehaviour
         {
             // Set screen pos for the uidisplay
             Vector3 pos = cam.WorldToScreenPoint(hackableObjects[i].transform.position);
+            uiDisplayObjects[i].color = Color.green;
             // Keeps the display's own depth so only its screen x and y follow the hackable.
             pos.z = uiDisplayObjects[i].transform.position.z;
             uiDisplayObjects[i].transform.position = pos;
@@ -58,10 +59,6 @@ public class HacksManager : MonoBehaviour
                     currentBestDist = dist;
                     currentBestIndex = i;
                 }
-                else
-                {
-                    uiDisplayObjects[currentBestIndex].color = Color.green;
-                }
             }
         }
 
@@ -75,8 +72,21 @@ public class HacksManager : MonoBehaviour
         uiDisplayObjects[currentBestIndex].color = Color.red;
     }
 
+    /// <summary>
+    /// Adds the hackable and a display for it; returns its index.
+    /// </summary>
+    public int RegisterHackable(GameObject obj)
+    {
+        hackableObjects.Add(obj);
+        uiDisplayObjects.Add(Instantiate(hackUIDisplayPrefab, hackUIDisplayContainer).GetComponent<Image>());
+        return hackableObjects.Count - 1;
+    }
+
     public void DeregisterHackable(GameObject obj)
     {
-
+        int i = hackableObjects.IndexOf(obj);
+        Destroy(uiDisplayObjects[i].gameObject);
+        hackableObjects.RemoveAt(i);
+        uiDisplayObjects.RemoveAt(i);
     }
 }
