@@ -19,9 +19,13 @@ public class GameConsole
 
     static string PathOf(GameObject go) => go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
 
-    /// <summary>Objects named NAME, at the end of a path NAME, or showing NAME in a text inside them.</summary>
+    /// <summary>Objects named NAME, at the end of a path NAME, or showing NAME in a text inside them;
+    /// NAME#N picks the Nth of several that share a name.</summary>
     static List<GameObject> Find(string name, bool visibleOnly = true)
     {
+        var numbered = System.Text.RegularExpressions.Regex.Match(name, @"^(.+)#(\d+)$");
+        if (numbered.Success)
+            return Find(numbered.Groups[1].Value, visibleOnly).Skip(int.Parse(numbered.Groups[2].Value) - 1).Take(1).ToList();
         var all = All(visibleOnly).ToList();
         var found = all.Where(g => g.name == name || PathOf(g).EndsWith("/" + name)).ToList();
         if (found.Count == 0)

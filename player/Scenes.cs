@@ -9,6 +9,10 @@ public static partial class Scenes
     {
         Engine.RegisterScene(0, "Intro", Intro);
         Engine.RegisterScene(1, "Menu", Menu);
+        Engine.RegisterScene(2, "Depot", MapScene.Depot);
+        Engine.RegisterScene(3, "Canyon", MapScene.Canyon);
+        Engine.RegisterPrefab("PhotonPrefabs/PhotonPlayer", Prefabs.PhotonPlayer);
+        Engine.RegisterPrefab("PhotonPrefabs/PlayerAvatar", Prefabs.PlayerAvatar);
     }
 
     /// <summary>Scene 0: the intro's countdown lives on the canvas that PersistentCanvas keeps across loads.</summary>

@@ -44,6 +44,7 @@ public class KeybindItem : MonoBehaviour
 
                         SetUp(myKeyName, code);
                     }
+                    else SetUp(myKeyName, InputManager.Instance.buttonKeys[myKeyName]);
 
                     // Cleared within the loop, so keys pressed in the same frame can still be
                     // assigned after the first.

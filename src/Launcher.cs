@@ -82,6 +82,7 @@ public class Launcher : MonoBehaviourPunCallbacks, IInRoomCallbacks
 				PhotonNetwork.ConnectUsingSettings();
 				statusText.text = "Connecting to Master Server";
 			}
+			else if (PhotonNetwork.InLobby) OnJoinedLobby();
 		}
 	}
 

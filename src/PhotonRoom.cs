@@ -60,7 +60,8 @@ public class PhotonRoom : MonoBehaviourPunCallbacks
         Hashtable hash = new Hashtable();
         hash.Add("level", UserDataManager.Instance.GetLevel());
 
-        if (RoomSettingsManager.Instance.GetGameModeInfo().teams) { 
+        // A team set already (by the master's split in the lobby, or F) is kept.
+        if (RoomSettingsManager.Instance.GetGameModeInfo().teams && !PhotonNetwork.LocalPlayer.CustomProperties.ContainsKey("team")) { 
             // assign a team to the player based on how many players are in the teams
             int team0Num = 0;
             int team1Num = 0;

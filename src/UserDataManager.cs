@@ -190,6 +190,7 @@ public class UserDataManager : MonoBehaviour
         MainMenuLinks.Instance.persistentLevelImage.sprite = LevelToIcon(GetLevel());
 
         MainMenuLinks.Instance.persistentExpText.text = string.Format("{0}/{1}xp", GetExp(), LevelToExp(GetLevel() + 1));
+        MainMenuLinks.Instance.persistentExpBarImage.fillAmount = (float)(GetExp() - LevelToExp(GetLevel())) / (LevelToExp(GetLevel() + 1) - LevelToExp(GetLevel()));
     }
 
     /// <summary>

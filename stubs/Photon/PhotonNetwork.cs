@@ -34,6 +34,7 @@ namespace Photon.Pun
         static PhotonHandler handler;
         static bool autoSyncScene;
         static int loadingLevel = -1;
+        static double backToMasterAt;
         static int lastViewSubId;
         static readonly List<MonoBehaviourPunCallbacks> targets = new List<MonoBehaviourPunCallbacks>();
         static readonly Dictionary<int, PhotonView> views = new Dictionary<int, PhotonView>();
@@ -51,6 +52,7 @@ namespace Photon.Pun
         public static Room CurrentRoom { get; private set; }
         public static bool IsConnected => state != State.Disconnected;
         public static bool InRoom => state == State.Joined;
+        public static bool InLobby => state == State.JoinedLobby;
         public static bool IsMasterClient => CurrentRoom != null && CurrentRoom.MasterClientId == LocalPlayer.ActorNumber;
         public static Player MasterClient => CurrentRoom?.GetPlayer(CurrentRoom.MasterClientId);
 
@@ -233,6 +235,11 @@ namespace Photon.Pun
         /// <summary>Handles the queued messages (main thread); stops while a level loads.</summary>
         internal static void Dispatch()
         {
+            if (backToMasterAt > 0 && Peer.Clock.Elapsed.TotalSeconds >= backToMasterAt)
+            {
+                backToMasterAt = 0;
+                if (state == State.Connecting) { state = State.ConnectedToMaster; Call(t => t.OnConnectedToMaster()); }
+            }
             while (loadingLevel < 0 && peer != null && peer.TryDequeue(out byte[] frame))
             {
                 if (frame.Length == 0) { ConnectionLost(); return; }
@@ -276,9 +283,11 @@ namespace Photon.Pun
                     break;
                 case Op.Left:
                     LeftRoomCleanup();
-                    state = State.ConnectedToMaster;
+                    // Back on the master server (OnConnectedToMaster) a moment later, as after the
+                    // real client's switch from the game server.
+                    state = State.Connecting;
+                    backToMasterAt = Peer.Clock.Elapsed.TotalSeconds + 1;
                     Call(t => t.OnLeftRoom());
-                    Call(t => t.OnConnectedToMaster());
                     break;
                 case Op.PlayerJoined:
                 {

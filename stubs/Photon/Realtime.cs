@@ -77,12 +77,15 @@ namespace Photon.Realtime
         public Dictionary<int, Player> Players { get; } = new Dictionary<int, Player>();
         public override int PlayerCount => Players.Count;
 
-        /// <summary>Sends the change to the server; every client (this one included) gets it back through
-        /// OnRoomPropertiesUpdate. A null value removes a key.</summary>
+        /// <summary>Merges the change here at once (so a scene the master loads next reads it) and sends
+        /// it to the server; every client (this one included) gets it back through OnRoomPropertiesUpdate.
+        /// A null value removes a key.</summary>
         public bool SetCustomProperties(Hashtable propertiesToSet)
         {
             if (propertiesToSet == null || propertiesToSet.Count == 0) return false;
-            return PhotonNetwork.SendRoomProperties(this, Props.StringKeys(propertiesToSet));
+            Hashtable custom = Props.StringKeys(propertiesToSet);
+            if (this == PhotonNetwork.CurrentRoom) Props.Merge(CustomProperties, custom);
+            return PhotonNetwork.SendRoomProperties(this, custom);
         }
 
         internal Player GetPlayer(int actorNumber) => Players.TryGetValue(actorNumber, out Player p) ? p : null;

@@ -262,8 +262,9 @@ namespace UnityEngine
 
             foreach (var b in Active().Where(b => !b.started).ToList())
             {
+                if (Doomed(b)) continue; // never starts, so never updates either
                 b.started = true;
-                if (b.isActiveAndEnabled && !Doomed(b)) Send(b, "Start");
+                if (b.isActiveAndEnabled) Send(b, "Start");
             }
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
             {

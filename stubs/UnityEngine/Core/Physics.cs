@@ -149,13 +149,14 @@ namespace UnityEngine
             {
                 var own = rb.GetComponentsInChildren<Collider>().Where(c => c.enabled && !c.isTrigger).ToList();
                 var solids = colliders.Where(c => !c.isTrigger && !own.Contains(c) && c.attachedRigidbody != rb).ToList();
-                Vector3 delta;
+                // MovePosition moves a body that still falls and keeps its velocity, as the engine's does.
+                Vector3 delta = Vector3.zero;
                 if (rb.moveTarget is Vector3 target) { delta = target - rb.transform.position; rb.moveTarget = null; }
                 else if (rb.isKinematic) continue;
-                else
+                if (!rb.isKinematic)
                 {
                     if (rb.useGravity) rb.velocity += gravity * dt;
-                    delta = rb.velocity * dt;
+                    delta += rb.velocity * dt;
                 }
                 for (int axis = 0; axis < 3; axis++)
                 {

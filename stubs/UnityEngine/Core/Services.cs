@@ -99,8 +99,10 @@ namespace UnityEngine
         static void Set(string key, object value)
         {
             Values[key] = value;
-            File.WriteAllLines(FilePath, values.Select(kv =>
+            var temp = FilePath + ".tmp";
+            File.WriteAllLines(temp, values.Select(kv =>
                 $"{(kv.Value is int ? "int" : kv.Value is float ? "float" : "string")}\t{Uri.EscapeDataString(kv.Key)}\t{Uri.EscapeDataString(Convert.ToString(kv.Value, CultureInfo.InvariantCulture))}"));
+            File.Move(temp, FilePath, true);
         }
 
         static T Get<T>(string key, T fallback) => Values.TryGetValue(key, out var v) && v is T t ? t : fallback;
