@@ -151,12 +151,16 @@ public class GameConsole
     static void Inspect(string name)
     {
         var found = Find(name, false);
-        if (found.Count == 0) Console.WriteLine($"[console] nothing named {name}");
+        int slash = name.IndexOf('/');
+        if (found.Count == 0 && slash > 0 && Resources.Load(name[..slash]) is UnityEngine.Audio.AudioMixer mixer && mixer.GetFloat(name[(slash + 1)..], out var level))
+            Console.WriteLine($"inspect {name}: {level.ToString("0.##", CultureInfo.InvariantCulture)}");
+        else if (found.Count == 0) Console.WriteLine($"[console] nothing named {name}");
         foreach (var go in found)
         {
             var r = go.GetComponent<Renderer>();
             var texture = r != null && r.material != null && r.material.mainTexture != null ? $" texture {r.material.mainTexture.name}" : "";
-            Console.WriteLine($"inspect {PathOf(go)}: {(go.activeInHierarchy ? "active" : "inactive")} position {go.transform.position} rotation {go.transform.eulerAngles}{texture}");
+            var weight = go.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>() is { } v ? " weight " + v.weight.ToString("0.##", CultureInfo.InvariantCulture) : "";
+            Console.WriteLine($"inspect {PathOf(go)}: {(go.activeInHierarchy ? "active" : "inactive")} position {go.transform.position} rotation {go.transform.eulerAngles}{texture}{weight}");
         }
     }
 }

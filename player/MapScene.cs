@@ -9,8 +9,8 @@ using UnityEngine.UI;
 
 public static class MapScene
 {
-    /// <summary>An open yard: fall off its edges; six spawn points in a ring facing the middle, each
-    /// team's two at either end.</summary>
+    /// <summary>An open yard with crates in its corners: fall off its edges; six spawn points in a ring
+    /// facing the middle, each team's two at either end.</summary>
     public static void Depot()
     {
         var spawns = new List<(Vector3, float)>();
@@ -20,7 +20,6 @@ public static class MapScene
             (new Vector3(0, -0.5f, 0), new Vector3(40, 1, 40), "Floor"),
             (new Vector3(15, 1, 15), new Vector3(2, 2, 2), "Crate"), (new Vector3(-15, 1, 15), new Vector3(2, 2, 2), "Crate"),
             (new Vector3(15, 1, -15), new Vector3(2, 2, 2), "Crate"), (new Vector3(-15, 1, -15), new Vector3(2, 2, 2), "Crate"),
-            (new Vector3(0, 1.5f, 18), new Vector3(8, 3, 0.5f), "Wall"),
         }, spawns, 14, new Vector3(-18, 8, -18), new Vector3(18, 8, 18));
     }
 
@@ -115,7 +114,6 @@ public static class MapScene
         canvas.Add<Canvas>();
         var links = canvas.Add<Links>();
         var game = Build.UI("GameScreen", canvas.transform);
-        game.SetActive(false);
         links.gameScreen = game;
         links.ammoText = Text("Ammo", game.transform);
         links.totalAmmoText = Text("Reserve", game.transform);

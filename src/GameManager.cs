@@ -85,7 +85,9 @@ public class GameManager : MonoBehaviourPunCallbacks
             string mins = Mathf.Max(0, Mathf.Floor(((endTime - (float) PhotonNetwork.Time) / 60f))).ToString("00");
             string seconds = Mathf.Max(0, Mathf.Floor(((endTime - (float) PhotonNetwork.Time) % 60))).ToString("00");
             
-            Links.Instance.timerText.text = string.Format("{0}:{1}", mins, seconds);
+            // A team match's timer keeps the "Game Ended" that EndGame shows.
+            if (!gameEnded || !RoomSettingsManager.Instance.GetGameModeInfo().teams)
+                Links.Instance.timerText.text = string.Format("{0}:{1}", mins, seconds);
             
             // The end time is reached twice: first for the match end, then again after the return
             // delay once gameEnded is set.
@@ -196,7 +198,7 @@ public class GameManager : MonoBehaviourPunCallbacks
                     
                     if ((int) player.CustomProperties["deaths"] < (int) possibleWinner.CustomProperties["deaths"])
                         possibleWinner = player;
-                    else if ((int) player.CustomProperties["deaths"] < (int) secondPlace.CustomProperties["deaths"])
+                    else if (player != possibleWinner && (int) player.CustomProperties["deaths"] <= (int) secondPlace.CustomProperties["deaths"])
                         secondPlace = player;
                 }
 
@@ -238,7 +240,7 @@ public class GameManager : MonoBehaviourPunCallbacks
                     
                     if ((int) player.CustomProperties["kills"] > (int) possibleWinner.CustomProperties["kills"])
                         possibleWinner = player;
-                    else if ((int) player.CustomProperties["kills"] > (int) secondPlace.CustomProperties["kills"])
+                    else if (player != possibleWinner && (int) player.CustomProperties["kills"] >= (int) secondPlace.CustomProperties["kills"])
                         secondPlace = player;
                 }
 

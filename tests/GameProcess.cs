@@ -5,6 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
+// The programs run at real time: one test at a time keeps the machine's two cores for them.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>A program started as the README starts it (the host in player/), played through its
 /// console; every line it prints is kept.</summary>
 public sealed class GameProcess : IDisposable

@@ -266,7 +266,8 @@ namespace UnityEngine
                 b.started = true;
                 if (b.isActiveAndEnabled) Send(b, "Start");
             }
-            while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
+            // A step too small for the float clock to advance (time slowed almost to a stop) is skipped.
+            while (Time.fixedTime + Time.fixedDeltaTime <= Time.time && Time.fixedTime + Time.fixedDeltaTime > Time.fixedTime)
             {
                 Time.fixedTime += Time.fixedDeltaTime;
                 foreach (var b in Active().Where(b => b.started)) if (b.isActiveAndEnabled) Send(b, "FixedUpdate");

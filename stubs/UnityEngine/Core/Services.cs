@@ -50,7 +50,17 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
-        internal static void RaiseLog(string message, string stackTrace, LogType type) => logMessageReceived?.Invoke(message, stackTrace, type);
+        static bool raising;
+
+        /// <summary>As the engine does, an exception in a log handler is printed and not logged again.</summary>
+        internal static void RaiseLog(string message, string stackTrace, LogType type)
+        {
+            if (raising) return;
+            raising = true;
+            try { logMessageReceived?.Invoke(message, stackTrace, type); }
+            catch (Exception e) { Console.WriteLine($"[error] {e.GetType().Name}: {e.Message}\n{e.StackTrace}"); }
+            finally { raising = false; }
+        }
 
         /// <summary>The data folder comes from the GAME_DATA environment variable (default: ./data).</summary>
         public static string persistentDataPath
