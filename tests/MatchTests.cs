@@ -139,6 +139,9 @@ public class MatchTests
         Do(a, "key Space", "wait 0.9");
         Assert.Equal(1.6f, Own(a).At.Y, 1);
 
+        // Walks off the edge facing away from Bob, who would stand in the way.
+        var here = Own(a);
+        Do(a, FormattableString.Invariant($"axis Mouse X {Turn(Yaw(Own(m.B).At, here.At) - here.Rotation.Y)}"), "axis Mouse X 0");
         Assert.Contains("text Victim: Alice", Shows(a, "You Killed Yourself", "axis Vertical 1"));
         Sees(m.B, "text Victim: Alice", "image Weapon: void");
         Assert.Equal("1", a.Pref("totalWorldDeaths"));
