@@ -21,6 +21,7 @@ public static class MapScene
             (new Vector3(15, 1, 15), new Vector3(2, 2, 2), "Crate"), (new Vector3(-15, 1, 15), new Vector3(2, 2, 2), "Crate"),
             (new Vector3(15, 1, -15), new Vector3(2, 2, 2), "Crate"), (new Vector3(-15, 1, -15), new Vector3(2, 2, 2), "Crate"),
         }, spawns, 14, new Vector3(-18, 8, -18), new Vector3(18, 8, 18));
+        MapExtras.Depot();
     }
 
     /// <summary>A long canyon between cliffs, open at both ends; spawn points face the middle.</summary>
@@ -35,6 +36,7 @@ public static class MapScene
             (new Vector3(-8, 5, 0), new Vector3(2, 10, 64), "Cliff"), (new Vector3(8, 5, 0), new Vector3(2, 10, 64), "Cliff"),
             (new Vector3(-5, 1, 0), new Vector3(2, 2, 3), "Rock"), (new Vector3(5, 1, 0), new Vector3(2, 2, 3), "Rock"),
         }, spawns, 26, new Vector3(-6, 8, -28), new Vector3(6, 8, 28));
+        MapExtras.Canyon();
     }
 
     static void Map((Vector3 center, Vector3 size, string name)[] blocks, List<(Vector3 position, float yaw)> spawns, float teamDistance, Vector3 bounds1, Vector3 bounds2)
@@ -85,11 +87,11 @@ public static class MapScene
         var manager = Build.Obj("GameManager");
         manager.Add<PhotonView>().sceneViewId = 901;
         var deathSprites = new List<DeathSprite>();
-        foreach (var name in new[] { "unknown", "rifle", "shotgun", "sniper", "void" }) deathSprites.Add(new DeathSprite { name = name, sprite = Build.Sprite(name) });
+        foreach (var name in new[] { "unknown", "rifle", "shotgun", "sniper", "void", "explosion" }) deathSprites.Add(new DeathSprite { name = name, sprite = Build.Sprite(name) });
         manager.Add<GameManager>().Set("deathSprites", deathSprites.ToArray());
-        manager.Add<UpgradeManager>().Set("upgradeInfo", new UpgradeInfo[0])
+        manager.Add<UpgradeManager>().Set("upgradeInfo", MapExtras.Upgrades())
             .Set("upgradePointsDeathInfoPrefab", Prefabs.DeathInfo(1)).Set("upgradeStatsDeathInfoPrefab", Prefabs.DeathInfo(2));
-        manager.Add<FocusManager>().Set("lockCursor", true);
+        manager.Add<FocusManager>().Set("lockCursor", true).Set("cinematicBarController", MapExtras.Bars());
         var volume = manager.Add<PostProcessVolume>();
         volume.weight = 0;
         manager.Add<DynamicPostProcessing>().Set("dyingPPV", volume)

@@ -13,6 +13,8 @@ public static partial class Scenes
         Engine.RegisterScene(3, "Canyon", MapScene.Canyon);
         Engine.RegisterPrefab("PhotonPrefabs/PhotonPlayer", Prefabs.PhotonPlayer);
         Engine.RegisterPrefab("PhotonPrefabs/PlayerAvatar", Prefabs.PlayerAvatar);
+        Engine.RegisterPrefab("PhotonPrefabs/ExplosiveBarrel", MapExtras.ExplosiveBarrel);
+        Engine.RegisterPrefab("PhotonPrefabs/StickyGoGo", MapExtras.StickyGoGo);
     }
 
     /// <summary>Scene 0: the intro's countdown lives on the canvas that PersistentCanvas keeps across loads.</summary>
