@@ -52,10 +52,10 @@ public class ExtrasTests
         return float.Parse(Regex.Match(g.Output[start..], @" weight ([\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
     }
 
-    [Fact(Skip = "Work in progress: the death penalty part does not pass yet")]
+    [Fact]
     public void KillsBuyUpgradesAtTheCabinetAndDyingTakesThemBack()
     {
-        using var m = new MatchTests.Match(["rs.damageMultiplier 10"], "Alice", "Bob");
+        using var m = new MatchTests.Match(["rs.damageMultiplier 5"], "Alice", "Bob");
         var (a, b) = (m.A, m.B);
         Aim(a, b);
         Do(a, "key Mouse0");
@@ -89,8 +89,9 @@ public class ExtrasTests
         Shows(b, "text Ammo: 30");
         Face(a, UpgradeCabinet);
         Shows(a, "Press [E] to interact!");
+        // Max Health took Alice to 110: two shots of 100.
         Aim(b, a);
-        Do(b, "key Mouse0");
+        Do(b, "key Mouse0", "wait 0.2", "key Mouse0");
         var death = Shows(a, "Killed by Bob");
         Assert.Contains("text Text: <color=red>-1</color> <color=white>(0)</color>\ntext Text: -1\ntext Text: Max Health (0)", death);
         Assert.DoesNotContain("Press [E]", Do(a, "wait 0.4"));
@@ -125,7 +126,7 @@ public class ExtrasTests
         Shows(a, "Press [E] to interact!", "key E");
     }
 
-    [Fact(Skip = "Work in progress: not run yet")]
+    [Fact(Skip = "Work in progress: the sticky bomb can burst before Bob has walked to it; the barrel part passed once, the pot part has not run")]
     public void BarrelsBurnAndExplodeStickyBombsPushAndPotsBreak()
     {
         using var m = new MatchTests.Match(["rs.barrelpocalypse true", "rs.barrelBetweenTime 30", "rs.barrelDelay 1", "rs.stickygogo true", "rs.stickygogoBetweenTime 60"],
@@ -146,11 +147,13 @@ public class ExtrasTests
         Face(a, barrel);
         Do(a, "key Mouse0");
         foreach (var g in m.P) g.WaitFor("[sound] ExplosiveBarrel(Clone): fuse");
+        // The second explosion, the barrel's, lasts five seconds: sparks only where fancyParticles is on.
+        foreach (var g in m.P) g.WaitFor("[sound] Explosion(Clone): explosion", 5, times: 2);
+        Assert.NotEmpty(Inspect(a, "Explosion(Clone)/Sparks"));
+        Assert.Empty(Inspect(b, "Explosion(Clone)/Sparks"));
         Shows(b, "Killed by Alice");
         Assert.Contains("text Killer: Alice\nimage Weapon: explosion #FFFFFF\ntext Victim: Bob", a.Look());
         Assert.Empty(Inspect(b, "ExplosiveBarrel(Clone)"));
-        Assert.NotEmpty(Inspect(a, "Explosion(Clone)/Sparks"));
-        Assert.Empty(Inspect(b, "Explosion(Clone)/Sparks"));
 
         var pot = Inspect(a, "Pot")[0].At;
         Face(a, pot);
