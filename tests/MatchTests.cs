@@ -231,7 +231,8 @@ public class MatchTests
         Do(m.A, "key Mouse0", "wait 0.5");
         Assert.Equal("1", m.A.Pref("totalShotsFired"));
         Assert.Contains("text HealthText: 100", m.B.Look());
-        Shows(m.B, "You Killed Yourself", "axis Vertical -1");
+        // Backs off the edge turned 40 degrees, clear of the props behind the spawn points.
+        Shows(m.B, "You Killed Yourself", "axis Mouse X 40", "axis Mouse X 0", "axis Vertical -1");
         var board = Do(m.P[2], "hold Tab", "wait 0.2");
         Assert.Equal("Bob", Regex.Matches(board, @"Name: (\w+)").Last().Groups[1].Value);
         Assert.Contains("Name: Carol\nimage Level: Silver Level", board);
