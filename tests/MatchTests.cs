@@ -83,6 +83,23 @@ public class MatchTests
 
     internal static Seen Own(GameProcess g) => Inspect(g, "CameraHolder/Camera")[0];
 
+    // Depot's props (centre, half width): crates, cabinets, pots and terminals.
+    static readonly (float x, float z, float half)[] Props =
+    {
+        (15, 15, 1), (-15, 15, 1), (15, -15, 1), (-15, -15, 1), (14, 0, 0.75f), (-14, 0, 0.75f),
+        (0, -15, 0.5f), (15, 6, 0.5f), (0, 19, 0.5f), (19, -8, 0.5f), (-19, -8, 0.5f),
+    };
+
+    // A yaw whose straight way from `from` to Depot's edge keeps clear of the props and of the others.
+    internal static float ClearWay(Vector3 from, params Vector3[] others) => Enumerable.Range(0, 36).Select(i => i * 10f).First(yaw =>
+    {
+        var dir = new Vector2(MathF.Sin(yaw * MathF.PI / 180), MathF.Cos(yaw * MathF.PI / 180));
+        for (var p = new Vector2(from.X, from.Z); Math.Abs(p.X) < 21 && Math.Abs(p.Y) < 21; p += dir * 0.25f)
+            if (Props.Any(o => Math.Abs(p.X - o.x) < o.half + 0.8f && Math.Abs(p.Y - o.z) < o.half + 0.8f) || others.Any(o => Vector2.Distance(p, new Vector2(o.X, o.Z)) < 1.5f))
+                return false;
+        return true;
+    });
+
     internal static float Turn(float degrees) => (degrees % 360 + 540) % 360 - 180;
 
     internal static float Yaw(Vector3 from, Vector3 to) => MathF.Atan2(to.X - from.X, to.Z - from.Z) * 180 / MathF.PI;
@@ -139,9 +156,9 @@ public class MatchTests
         Do(a, "key Space", "wait 0.9");
         Assert.Equal(1.6f, Own(a).At.Y, 1);
 
-        // Walks off the edge facing away from Bob, who would stand in the way.
+        // Walks off the edge on a way clear of Bob and of Depot's props.
         var here = Own(a);
-        Do(a, FormattableString.Invariant($"axis Mouse X {Turn(Yaw(Own(m.B).At, here.At) - here.Rotation.Y)}"), "axis Mouse X 0");
+        Do(a, FormattableString.Invariant($"axis Mouse X {Turn(ClearWay(here.At, Own(m.B).At) - here.Rotation.Y)}"), "axis Mouse X 0");
         Assert.Contains("text Victim: Alice", Shows(a, "You Killed Yourself", "axis Vertical 1"));
         Sees(m.B, "text Victim: Alice", "image Weapon: void");
         Assert.Equal("1", a.Pref("totalWorldDeaths"));
@@ -231,8 +248,9 @@ public class MatchTests
         Do(m.A, "key Mouse0", "wait 0.5");
         Assert.Equal("1", m.A.Pref("totalShotsFired"));
         Assert.Contains("text HealthText: 100", m.B.Look());
-        // Backs off the edge turned 40 degrees, clear of the props behind the spawn points.
-        Shows(m.B, "You Killed Yourself", "axis Mouse X 40", "axis Mouse X 0", "axis Vertical -1");
+        var bob = Own(m.B);
+        Do(m.B, FormattableString.Invariant($"axis Mouse X {Turn(ClearWay(bob.At, Own(m.A).At, Own(m.P[2]).At) - bob.Rotation.Y)}"), "axis Mouse X 0");
+        Shows(m.B, "You Killed Yourself", "axis Vertical 1");
         var board = Do(m.P[2], "hold Tab", "wait 0.2");
         Assert.Equal("Bob", Regex.Matches(board, @"Name: (\w+)").Last().Groups[1].Value);
         Assert.Contains("Name: Carol\nimage Level: Silver Level", board);
