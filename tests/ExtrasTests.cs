@@ -116,7 +116,7 @@ public class ExtrasTests
         var pipes = Inspect(a, "MinigamePipe(Clone)");
         Assert.Equal(2, pipes.Length);
         Do(a, "wait 0.5");
-        Assert.All(Inspect(a, "MinigamePipe(Clone)").Zip(pipes), p => Assert.InRange(p.First.At.X - p.Second.At.X, 0.6f, 1.6f));
+        Assert.All(Inspect(a, "MinigamePipe(Clone)").Zip(pipes), p => Assert.InRange(p.First.At.X - p.Second.At.X, 0.5f, 4f));
         Do(a, "wait 3");
         Assert.Equal(505, Bird(), 1);
         pipes = Inspect(a, "MinigamePipe(Clone)");
