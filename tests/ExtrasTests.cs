@@ -126,41 +126,53 @@ public class ExtrasTests
         Shows(a, "Press [E] to interact!", "key E");
     }
 
-    [Fact(Skip = "Work in progress: the sticky bomb can burst before Bob has walked to it; the barrel part passed once, the pot part has not run")]
-    public void BarrelsBurnAndExplodeStickyBombsPushAndPotsBreak()
+    [Fact]
+    public void StickyBombsBurstAndPushPlayersAwayWithoutDamage()
     {
-        using var m = new MatchTests.Match(["rs.barrelpocalypse true", "rs.barrelBetweenTime 30", "rs.barrelDelay 1", "rs.stickygogo true", "rs.stickygogoBetweenTime 60"],
-            "Alice", "Bob settings.fancyParticles=0");
-        var (a, b) = (m.A, m.B);
-        var sticky = Inspect(b, "StickyGoGo(Clone)").Single().At;
+        using var m = new MatchTests.Match(["rs.stickygogo true", "rs.stickygogoBetweenTime 12"], "Alice", "Bob");
+        var b = m.B;
+        // The first bomb drops at the start; Bob walks to the next one while its ten seconds run.
+        b.WaitFor("[sound] Explosion(Clone): explosion", 30);
+        Seen[] fresh;
+        while ((fresh = Inspect(b, "StickyGoGo(Clone)")).Length == 0 || fresh[0].At.Y > 1) Thread.Sleep(200);
+        var sticky = fresh[0].At;
         Walk(b, sticky, 3);
         var before = Own(b).At;
-        b.WaitFor("[sound] Explosion(Clone): explosion", 12);
+        b.WaitFor("[sound] Explosion(Clone): explosion", 12, times: 2);
         Do(b, "wait 0.5");
         Assert.True(Vector3.Distance(Own(b).At, sticky) > Vector3.Distance(before, sticky) + 1);
         Assert.Contains("text HealthText: 100", b.Look());
+    }
 
-        var barrel = Inspect(a, "ExplosiveBarrel(Clone)").Single().At;
-        var from = Own(a).At;
-        var behind = barrel + Vector3.Normalize(new Vector3(barrel.X - from.X, 0, barrel.Z - from.Z)) * 2.5f;
-        Walk(b, behind, 0.3f);
-        Face(a, barrel);
-        Do(a, "key Mouse0");
-        foreach (var g in m.P) g.WaitFor("[sound] ExplosiveBarrel(Clone): fuse");
-        // The second explosion, the barrel's, lasts five seconds: sparks only where fancyParticles is on.
-        foreach (var g in m.P) g.WaitFor("[sound] Explosion(Clone): explosion", 5, times: 2);
-        Assert.NotEmpty(Inspect(a, "Explosion(Clone)/Sparks"));
-        Assert.Empty(Inspect(b, "Explosion(Clone)/Sparks"));
-        Shows(b, "Killed by Alice");
-        Assert.Contains("text Killer: Alice\nimage Weapon: explosion #FFFFFF\ntext Victim: Bob", a.Look());
-        Assert.Empty(Inspect(b, "ExplosiveBarrel(Clone)"));
-
+    [Fact]
+    public void BarrelsBurnAndExplodeAndPotsBreak()
+    {
+        using var m = new MatchTests.Match(["rs.barrelpocalypse true", "rs.barrelBetweenTime 30", "rs.barrelDelay 1"],
+            "Alice", "Bob settings.fancyParticles=0");
+        var (a, b) = (m.A, m.B);
         var pot = Inspect(a, "Pot")[0].At;
         Face(a, pot);
         Do(a, "key Mouse0", "wait 0.3", "key Mouse0", "wait 0.3");
         b.WaitFor("[sound] Pot: crack");
         b.WaitFor("[sound] Pot: shatter");
         Assert.Single(Inspect(b, "Pot"));
+
+        Seen[] dropped;
+        while ((dropped = Inspect(a, "ExplosiveBarrel(Clone)")).Length == 0 || dropped[0].At.Y > 1.5f) Thread.Sleep(200);
+        var barrel = dropped.Single().At;
+        var from = Own(a).At;
+        var behind = barrel + Vector3.Normalize(new Vector3(barrel.X - from.X, 0, barrel.Z - from.Z)) * 2.5f;
+        Walk(b, behind, 0.3f);
+        Face(a, barrel);
+        Do(a, "key Mouse0");
+        foreach (var g in m.P) g.WaitFor("[sound] ExplosiveBarrel(Clone): fuse");
+        // The explosion lasts five seconds: sparks only where fancyParticles is on.
+        foreach (var g in m.P) g.WaitFor("[sound] Explosion(Clone): explosion", 5);
+        Assert.NotEmpty(Inspect(a, "Explosion(Clone)/Sparks"));
+        Assert.Empty(Inspect(b, "Explosion(Clone)/Sparks"));
+        Shows(b, "Killed by Alice");
+        Assert.Contains("text Killer: Alice\nimage Weapon: explosion #FFFFFF\ntext Victim: Bob", a.Look());
+        Assert.Empty(Inspect(b, "ExplosiveBarrel(Clone)"));
     }
 
     [Fact]
