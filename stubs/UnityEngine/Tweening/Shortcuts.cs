@@ -1,6 +1,7 @@
 // Stand-in for the tweening library's shortcuts (DG.Tweening ShortcutExtensions and the UI module):
 // DOMove, DOLocalMoveY/Z, DORotate and DOScale on transforms; DOFade on canvas groups and graphics;
 // DOFillAmount and DOGradientColor on images. Each reads its start value when it begins.
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,6 +10,13 @@ namespace DG.Tweening
 {
     public static class ShortcutExtensions
     {
+        // A float from its value when the tween begins to endValue.
+        internal static Tweener Float(object target, float duration, Func<float> get, Action<float> set, float endValue)
+        {
+            float start = 0;
+            return new Tweener(target, duration, () => start = get(), t => set(Mathf.LerpUnclamped(start, endValue, t)));
+        }
+
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
         {
             Vector3 start = default;
@@ -16,19 +24,11 @@ namespace DG.Tweening
                 t => target.position = Vector3.LerpUnclamped(start, endValue, t));
         }
 
-        public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration)
-        {
-            float start = 0;
-            return new Tweener(target, duration, () => start = target.localPosition.y,
-                t => { var p = target.localPosition; p.y = Mathf.LerpUnclamped(start, endValue, t); target.localPosition = p; });
-        }
+        public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration) =>
+            Float(target, duration, () => target.localPosition.y, y => { var p = target.localPosition; p.y = y; target.localPosition = p; }, endValue);
 
-        public static Tweener DOLocalMoveZ(this Transform target, float endValue, float duration)
-        {
-            float start = 0;
-            return new Tweener(target, duration, () => start = target.localPosition.z,
-                t => { var p = target.localPosition; p.z = Mathf.LerpUnclamped(start, endValue, t); target.localPosition = p; });
-        }
+        public static Tweener DOLocalMoveZ(this Transform target, float endValue, float duration) =>
+            Float(target, duration, () => target.localPosition.z, z => { var p = target.localPosition; p.z = z; target.localPosition = p; }, endValue);
 
         // Turns by the shortest way to the rotation the euler angles give.
         public static Tweener DORotate(this Transform target, Vector3 endValue, float duration)
@@ -53,27 +53,14 @@ namespace DG.Tweening
 
     public static class DOTweenModuleUI
     {
-        public static Tweener DOFade(this CanvasGroup target, float endValue, float duration)
-        {
-            float start = 0;
-            return new Tweener(target, duration, () => start = target.alpha,
-                t => target.alpha = Mathf.LerpUnclamped(start, endValue, t));
-        }
+        public static Tweener DOFade(this CanvasGroup target, float endValue, float duration) =>
+            ShortcutExtensions.Float(target, duration, () => target.alpha, a => target.alpha = a, endValue);
 
-        public static Tweener DOFade(this Graphic target, float endValue, float duration)
-        {
-            float start = 0;
-            return new Tweener(target, duration, () => start = target.color.a,
-                t => { var c = target.color; c.a = Mathf.LerpUnclamped(start, endValue, t); target.color = c; });
-        }
+        public static Tweener DOFade(this Graphic target, float endValue, float duration) =>
+            ShortcutExtensions.Float(target, duration, () => target.color.a, a => { var c = target.color; c.a = a; target.color = c; }, endValue);
 
-        public static Tweener DOFillAmount(this Image target, float endValue, float duration)
-        {
-            endValue = Mathf.Clamp01(endValue);
-            float start = 0;
-            return new Tweener(target, duration, () => start = target.fillAmount,
-                t => target.fillAmount = Mathf.LerpUnclamped(start, endValue, t));
-        }
+        public static Tweener DOFillAmount(this Image target, float endValue, float duration) =>
+            ShortcutExtensions.Float(target, duration, () => target.fillAmount, f => target.fillAmount = f, Mathf.Clamp01(endValue));
 
         // As the library does: through the gradient's colour keys in turn (alpha keys are not used),
         // from the image's colour when the first key is after 0, the last key reached at the end.
