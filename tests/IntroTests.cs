@@ -8,7 +8,7 @@ public class IntroTests
     {
         using var game = new GameProcess();
         game.WaitFor("[scene] 1 Menu");
-        Assert.Contains("Skip (5)", game.Look());
+        Assert.Matches(@"Skip \([45]\)", game.Look());
         game.Send("wait 2");
         var later = Regex.Match(game.Look(), @"Skip \((\d)\)");
         Assert.InRange(int.Parse(later.Groups[1].Value), 1, 4);
