@@ -150,19 +150,14 @@ public class ExtrasTests
         using var m = new MatchTests.Match(["rs.barrelpocalypse true", "rs.barrelBetweenTime 30", "rs.barrelDelay 1"],
             "Alice", "Bob settings.fancyParticles=0");
         var (a, b) = (m.A, m.B);
-        var pot = Inspect(a, "Pot")[0].At;
-        Face(a, pot);
-        Do(a, "key Mouse0", "wait 0.3", "key Mouse0", "wait 0.3");
-        b.WaitFor("[sound] Pot: crack");
-        b.WaitFor("[sound] Pot: shatter");
-        Assert.Single(Inspect(b, "Pot"));
-
-        Seen[] dropped;
-        while ((dropped = Inspect(a, "ExplosiveBarrel(Clone)")).Length == 0 || dropped[0].At.Y > 1.5f) Thread.Sleep(200);
-        var barrel = dropped.Single().At;
-        var from = Own(a).At;
-        var behind = barrel + Vector3.Normalize(new Vector3(barrel.X - from.X, 0, barrel.Z - from.Z)) * 2.5f;
-        Walk(b, behind, 0.3f);
+        while (Inspect(a, "ExplosiveBarrel(Clone)").Length == 0) Thread.Sleep(200);
+        Do(a, "wait 2");
+        var barrel = Inspect(a, "ExplosiveBarrel(Clone)").Single().At;
+        // Alice shoots from across the yard, out of the blast; Bob stands beside the barrel, on its inner side.
+        Walk(a, -Vector3.Normalize(new Vector3(barrel.X, 0, barrel.Z)) * 12, 0.3f);
+        var line = Vector3.Normalize(new Vector3(barrel.X - Own(a).At.X, 0, barrel.Z - Own(a).At.Z));
+        var side = new Vector3(-line.Z, 0, line.X) * 2.5f;
+        Walk(b, new[] { barrel + side, barrel - side }.MinBy(p => new Vector2(p.X, p.Z).Length()), 0.3f);
         Face(a, barrel);
         Do(a, "key Mouse0");
         foreach (var g in m.P) g.WaitFor("[sound] ExplosiveBarrel(Clone): fuse");
@@ -173,6 +168,17 @@ public class ExtrasTests
         Shows(b, "Killed by Alice");
         Assert.Contains("text Killer: Alice\nimage Weapon: explosion #FFFFFF\ntext Victim: Bob", a.Look());
         Assert.Empty(Inspect(b, "ExplosiveBarrel(Clone)"));
+
+        // The blast may have broken a pot already: Alice breaks the one nearest her from close by.
+        var pots = Inspect(b, "Pot");
+        var pot = pots.MinBy(p => Vector3.Distance(p.At, Own(a).At)).At;
+        int cracks = Regex.Matches(b.Output, "Pot: crack").Count, shatters = Regex.Matches(b.Output, "Pot: shatter").Count;
+        Walk(a, pot, 1.5f);
+        Face(a, pot);
+        Do(a, "key Mouse0", "wait 0.3", "key Mouse0", "wait 0.3");
+        b.WaitFor("[sound] Pot: crack", times: cracks + 1);
+        b.WaitFor("[sound] Pot: shatter", times: shatters + 1);
+        Assert.Equal(pots.Length - 1, Inspect(b, "Pot").Length);
     }
 
     [Fact]

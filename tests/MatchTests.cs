@@ -153,7 +153,9 @@ public class MatchTests
 
         Do(a, "key Space", "wait 0.3");
         Assert.InRange(Own(a).At.Y, 2.2f, 3);
-        Do(a, "key Space", "wait 0.9");
+        Do(a, "key Space", "wait 0.3");
+        Assert.InRange(Own(a).At.Y, 1.6f, 2.9f); // falling: no second jump in the air
+        Do(a, "wait 1");
         Assert.Equal(1.6f, Own(a).At.Y, 1);
 
         // Walks off the edge on a way clear of Bob and of Depot's props.
