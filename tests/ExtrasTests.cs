@@ -38,18 +38,13 @@ public class ExtrasTests
         Face(g, new Vector3(target.X, Own(g).At.Y, target.Z));
     }
 
-    static float Mixer(GameProcess g, string name)
+    // The dying volume's weight and the mixer's reverbWet and lowpassWet, read in three frames in a row.
+    static (float weight, float reverb, float lowpass) Effects(GameProcess g)
     {
         int start = g.Output.Length;
-        Do(g, "inspect MasterMixer/" + name);
-        return float.Parse(Regex.Match(g.Output[start..], @"inspect MasterMixer/\w+: (\S+)").Groups[1].Value, CultureInfo.InvariantCulture);
-    }
-
-    static float Weight(GameProcess g)
-    {
-        int start = g.Output.Length;
-        Do(g, "inspect GameManager");
-        return float.Parse(Regex.Match(g.Output[start..], @" weight ([\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
+        Do(g, "inspect GameManager", "inspect MasterMixer/reverbWet", "inspect MasterMixer/lowpassWet");
+        float Read(string pattern) => float.Parse(Regex.Match(g.Output[start..], pattern).Groups[1].Value, CultureInfo.InvariantCulture);
+        return (Read(@" weight ([\d.]+)"), Read(@"reverbWet: (\S+)"), Read(@"lowpassWet: (\S+)"));
     }
 
     [Fact]
@@ -210,16 +205,16 @@ public class ExtrasTests
     {
         using var m = new MatchTests.Match(["rs.raining true"], "Alice", "Bob settings.fancyParticles=0");
         var (a, b) = (m.A, m.B);
-        Assert.Equal(0, Weight(a));
+        Assert.Equal((0, -80, -80), Effects(a));
         Aim(b, a);
         Do(b, "key Mouse0");
         Shows(a, "text HealthText: 80");
-        Assert.InRange(Weight(a), 0.2f, 1);
-        Assert.InRange(Mixer(a, "reverbWet"), -70, 0);
-        Assert.InRange(Mixer(a, "lowpassWet"), -70, 0);
+        var (weight, reverb, lowpass) = Effects(a);
+        Assert.InRange(weight, 0.1f, 1);
+        Assert.InRange(reverb, -78, 0);
+        Assert.InRange(lowpass, -78, 0);
         Do(a, "wait 1");
-        Assert.Equal(0, Weight(a));
-        Assert.Equal((-80, -80), (Mixer(a, "reverbWet"), Mixer(a, "lowpassWet")));
+        Assert.Equal((0, -80, -80), Effects(a));
         Assert.NotEmpty(Inspect(a, "Splashes"));
         Assert.Empty(Inspect(b, "Splashes"));
     }

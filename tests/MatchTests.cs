@@ -104,11 +104,11 @@ public class MatchTests
 
     internal static float Yaw(Vector3 from, Vector3 to) => MathF.Atan2(to.X - from.X, to.Z - from.Z) * 180 / MathF.PI;
 
-    // Faces the target (a frame of Mouse X); a target standing in the shooter steps away first.
+    // Faces the target (a frame of Mouse X); a target standing in the shooter steps back first, out of the way to the middle.
     internal static void Aim(GameProcess shooter, GameProcess target)
     {
         var own = Own(shooter);
-        if (Vector3.Distance(own.At, Own(target).At) < 1.5f) Do(target, "axis Vertical 1", "wait 0.5", "axis Vertical 0", "wait 0.3");
+        if (Vector3.Distance(own.At, Own(target).At) < 1.5f) Do(target, "axis Vertical -1", "wait 0.5", "axis Vertical 0", "wait 0.3");
         Do(shooter, FormattableString.Invariant($"axis Mouse X {Turn(Yaw(own.At, Own(target).At) - own.Rotation.Y)}"), "axis Mouse X 0", "wait 0.5");
     }
 
@@ -180,10 +180,12 @@ public class MatchTests
         Assert.Contains("[sound] PlayerAvatar(Clone): hit", a.Output);
         Assert.Equal(("1", "1", "20"), (a.Pref("totalShotsFired"), a.Pref("totalShotsHit"), a.Pref("totalDamageGiven")));
 
-        Do(a, "axis Mouse X 180", "axis Mouse X 0", "hold Mouse0", "wait 0.5");
-        Assert.InRange(Gap(), 12, 30);
-        Shows(a, "Ammo: 0");
-        Do(a, "release Mouse0", "key Mouse0");
+        // Fourteen shots empty the magazine in 1.3 s and the reload takes 1.5 s: the click comes between.
+        int start = a.Output.Length;
+        Do(a, "axis Mouse X 180", "axis Mouse X 0", "hold Mouse0", "wait 0.5", "inspect Crosshair/Default/Left", "inspect Crosshair/Default/Right",
+            "wait 1.2", "release Mouse0", "key Mouse0");
+        var ends = Regex.Matches(a.Output[start..], @"Crosshair/Default/\w+: active position \((.*?)\)").Select(e => new Vector3(e.Groups[1].Value.Split(", ").Select(float.Parse).ToArray())).ToArray();
+        Assert.InRange(Vector3.Distance(ends[0], ends[1]), 12, 30);
         a.WaitFor("[sound] PlayerAvatar(Clone): dry fire");
         Sees(a, "Ammo: 15", "text Reserve: 75");
         Assert.Contains("text Ammo: 12", Do(a, "key Mouse0", "wait 0.2", "key Mouse0", "wait 0.2", "key Mouse0", "wait 0.2", "key R"));
