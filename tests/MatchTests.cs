@@ -104,11 +104,14 @@ public class MatchTests
 
     internal static float Yaw(Vector3 from, Vector3 to) => MathF.Atan2(to.X - from.X, to.Z - from.Z) * 180 / MathF.PI;
 
-    // Faces the target (a frame of Mouse X); a target standing in the shooter steps back first, out of the way to the middle.
-    internal static void Aim(GameProcess shooter, GameProcess target)
+    // Faces the target (a frame of Mouse X). A target standing in the shooter, or one of the others standing
+    // in the target, steps back first, away from the middle.
+    internal static void Aim(GameProcess shooter, GameProcess target, params GameProcess[] others)
     {
         var own = Own(shooter);
-        if (Vector3.Distance(own.At, Own(target).At) < 1.5f) Do(target, "axis Vertical -1", "wait 0.5", "axis Vertical 0", "wait 0.3");
+        void StepBack(GameProcess g) => Do(g, "axis Vertical -1", "wait 0.5", "axis Vertical 0", "wait 0.3");
+        if (Vector3.Distance(own.At, Own(target).At) < 1.5f) StepBack(target);
+        foreach (var g in others) if (Vector3.Distance(Own(g).At, Own(target).At) < 1.5f) StepBack(g);
         Do(shooter, FormattableString.Invariant($"axis Mouse X {Turn(Yaw(own.At, Own(target).At) - own.Rotation.Y)}"), "axis Mouse X 0", "wait 0.5");
     }
 
@@ -209,11 +212,11 @@ public class MatchTests
         Sees(m.A, "text SoulText: 100/100", "image SoulBar: soulbar #FFFFFF");
         Sees(m.P[2], "image Shield1: nothing", "image Heart9: heart full");
         Shows(m.B, "text DroneHealthText: <b>100</b> <color=#8DDD67>| 100");
-        Aim(m.A, m.B);
+        Aim(m.A, m.B, m.P[2]);
         Do(m.A, "key Mouse0");
         Sees(m.B, "text DroneHealthText: <b>60</b>", "text DroneShieldText: <b>0</b> <color=#74CCF8>| 0");
         Assert.Equal("40", m.B.Pref("totalDamageTaken"));
-        Aim(m.B, m.A);
+        Aim(m.B, m.A, m.P[2]);
         Do(m.B, "key Mouse0");
         Sees(m.A, "text SoulText: 60/100", "image SoulBar: soulbar fill 0.6");
         Shows(m.B, "text DroneHealthText: <b>100</b>");
