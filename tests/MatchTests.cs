@@ -90,12 +90,13 @@ public class MatchTests
         (0, -15, 0.5f), (15, 6, 0.5f), (0, 19, 0.5f), (19, -8, 0.5f), (-19, -8, 0.5f),
     };
 
-    // A yaw whose straight way from `from` to Depot's edge keeps clear of the props and of the others.
+    // A yaw whose straight way from `from` to Depot's edge keeps clear of the props and of the others
+    // (one standing in `from` is walked out of).
     internal static float ClearWay(Vector3 from, params Vector3[] others) => Enumerable.Range(0, 36).Select(i => i * 10f).First(yaw =>
     {
         var dir = new Vector2(MathF.Sin(yaw * MathF.PI / 180), MathF.Cos(yaw * MathF.PI / 180));
         for (var p = new Vector2(from.X, from.Z); Math.Abs(p.X) < 21 && Math.Abs(p.Y) < 21; p += dir * 0.25f)
-            if (Props.Any(o => Math.Abs(p.X - o.x) < o.half + 0.8f && Math.Abs(p.Y - o.z) < o.half + 0.8f) || others.Any(o => Vector2.Distance(p, new Vector2(o.X, o.Z)) < 1.5f))
+            if (Props.Any(o => Math.Abs(p.X - o.x) < o.half + 0.8f && Math.Abs(p.Y - o.z) < o.half + 0.8f) || others.Any(o => Vector2.Distance(p, new Vector2(o.X, o.Z)) < 1.5f && Vector3.Distance(from, o) >= 1.5f))
                 return false;
         return true;
     });
