@@ -120,7 +120,7 @@ public class MenuTests
         game.Send($"type CustomSkinUrl {url}", "wait 0.5", "inspect SkinPreview");
         Assert.EndsWith("texture " + url, game.WaitFor("inspect Canvas/SkinsPage/SkinPreview", times: 2));
         Assert.Equal(("-1", url), (game.Pref("skin"), game.Pref("skin_url")));
-        Has(Look(game, $"type CustomSkinUrl http://{address}/gone.png"), "text SkinName: HTTP/1.1 404 Not Found");
+        MatchTests.Shows(game, "text SkinName: HTTP/1.1 404 Not Found", $"type CustomSkinUrl http://{address}/gone.png");
     }
 
     [Fact]
@@ -221,7 +221,7 @@ public class MenuTests
         using var server = Serve(out var address, _ => (200, "2.0|https://example.com/new"));
         using (var game = Start(redirect: address))
         {
-            Has(Look(game), "text Version: Version: <b>1.0</b>", "text NewVersion: New version available! <b>2.0</b>");
+            Has(MatchTests.Shows(game, "New version available!"), "text Version: Version: <b>1.0</b>", "text NewVersion: New version available! <b>2.0</b>");
             Look(game, "click Download");
             Has(game.Output, "[open-url] https://example.com/new");
         }
