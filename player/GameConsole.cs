@@ -27,7 +27,7 @@ public class GameConsole
         if (numbered.Success)
             return Find(numbered.Groups[1].Value, visibleOnly).Skip(int.Parse(numbered.Groups[2].Value) - 1).Take(1).ToList();
         var all = All(visibleOnly).ToList();
-        var found = all.Where(g => g.name == name || ("/" + PathOf(g)).EndsWith("/" + name)).ToList();
+        var found = all.Where(g => ("/" + PathOf(g)).EndsWith("/" + name)).ToList();
         if (found.Count == 0)
             found = all.Where(g => g.GetComponentsInChildren<TMP_Text>().Any(t => t.text == name && (!visibleOnly || CanvasGroup.IsVisible(t.gameObject)))).ToList();
         return found;

@@ -72,10 +72,13 @@ public class MatchTests
 
     internal record Seen(bool Active, Vector3 At, Vector3 Rotation, string Texture);
 
-    internal static Seen[] Inspect(GameProcess g, string name)
+    internal static Seen[] Inspect(GameProcess g, string name) => InspectAll(g, "inspect " + name);
+
+    // Runs the commands and returns what each inspect among them printed, in turn.
+    internal static Seen[] InspectAll(GameProcess g, params string[] commands)
     {
         int start = g.Output.Length;
-        Do(g, "inspect " + name);
+        Do(g, commands);
         Vector3 V(Group v) => new Vector3(v.Value.Split(", ").Select(float.Parse).ToArray());
         return Regex.Matches(g.Output[start..], @"inspect \S+: (\w+) position \((.*?)\) rotation \((.*?)\)( texture .*)?")
             .Select(m => new Seen(m.Groups[1].Value == "active", V(m.Groups[2]), V(m.Groups[3]), m.Groups[4].Value)).ToArray();
@@ -185,11 +188,9 @@ public class MatchTests
         Assert.Equal(("1", "1", "20"), (a.Pref("totalShotsFired"), a.Pref("totalShotsHit"), a.Pref("totalDamageGiven")));
 
         // Fourteen shots empty the magazine in 1.3 s and the reload takes 1.5 s: the click comes between.
-        int start = a.Output.Length;
-        Do(a, "axis Mouse X 180", "axis Mouse X 0", "hold Mouse0", "wait 0.5", "inspect Crosshair/Default/Left", "inspect Crosshair/Default/Right",
+        var ends = InspectAll(a, "axis Mouse X 180", "axis Mouse X 0", "hold Mouse0", "wait 0.5", "inspect Crosshair/Default/Left", "inspect Crosshair/Default/Right",
             "wait 1.2", "release Mouse0", "key Mouse0");
-        var ends = Regex.Matches(a.Output[start..], @"Crosshair/Default/\w+: active position \((.*?)\)").Select(e => new Vector3(e.Groups[1].Value.Split(", ").Select(float.Parse).ToArray())).ToArray();
-        Assert.InRange(Vector3.Distance(ends[0], ends[1]), 12, 30);
+        Assert.InRange(Vector3.Distance(ends[0].At, ends[1].At), 12, 30);
         a.WaitFor("[sound] PlayerAvatar(Clone): dry fire");
         Sees(a, "Ammo: 15", "text Reserve: 75");
         Assert.Contains("text Ammo: 12", Do(a, "key Mouse0", "wait 0.2", "key Mouse0", "wait 0.2", "key Mouse0", "wait 0.2", "key R"));
