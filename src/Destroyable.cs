@@ -26,7 +26,7 @@ public class Destroyable : MonoBehaviour, IDamagable
 
         PV.RPC("RPC_OnTakeDamage", RpcTarget.All, amount);
 
-        if (health - amount <= 0)
+        if (health <= 0)
         {
             PV.RPC("RPC_Die", RpcTarget.AllBuffered);
         }

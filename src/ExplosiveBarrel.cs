@@ -67,10 +67,11 @@ public class ExplosiveBarrel : MonoBehaviour, IDamagable
         foreach (Collider col in collisions)
         {
             // Damage falls off linearly with distance, e.g. 200 at the centre, 100 at 4 units, 0
-            // at the 8 unit radius.
+            // at the 8 unit radius. Every client runs this RPC; only the master sends the damage.
             int amountToDamage = (int) (200f*Mathf.Clamp01(1f-Vector3.Distance(transform.position, col.transform.position)/radius));
             
-            col.GetComponent<IDamagable>()?.OnTakeDamage(amountToDamage, damagerID, "explosion", (col.transform.position-transform.position).normalized*Mathf.Clamp01(1f-Vector3.Distance(transform.position, col.transform.position)/radius)*60f);
+            if (PhotonNetwork.IsMasterClient)
+                col.GetComponent<IDamagable>()?.OnTakeDamage(amountToDamage, damagerID, "explosion", (col.transform.position-transform.position).normalized*Mathf.Clamp01(1f-Vector3.Distance(transform.position, col.transform.position)/radius)*60f);
         }
 
         // Particles are detached before the barrel is destroyed so they can fade out for two more
@@ -78,12 +79,12 @@ public class ExplosiveBarrel : MonoBehaviour, IDamagable
         fireParticles.transform.SetParent(null);
         fireParticles.Stop();
 
-        Destroy(fireParticles, 2f);
+        Destroy(fireParticles.gameObject, 2f);
 
         smokeParticles.transform.SetParent(null);
         smokeParticles.Stop();
 
-        Destroy(smokeParticles, 2f);
+        Destroy(smokeParticles.gameObject, 2f);
 
         Destroy(Instantiate(explosionPrefab, transform.position, Quaternion.identity), 5);
         Destroy(gameObject);

@@ -35,7 +35,8 @@ public class JalretroButton : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     {
         if (selectable != null)
         {
-            if (selectable.interactable)
+            // A button that lost interactable while hovered still shrinks back.
+            if (selectable.interactable || transform.localScale != Vector3.one)
             {
                 if (animate)
                     transform.DOScale(1.00f, 0.3f).SetEase(Ease.OutExpo);

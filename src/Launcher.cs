@@ -317,6 +317,8 @@ public class Launcher : MonoBehaviourPunCallbacks, IInRoomCallbacks
 
 	public override void OnJoinedLobby()
 	{
+		// The lobby sends every listed room again on joining.
+		photonRoomList.Clear();
 		statusText.text = "Connected to Lobby";
 		findRoomButton.interactable = true;
 		createRoomButton.interactable = true;
@@ -326,9 +328,12 @@ public class Launcher : MonoBehaviourPunCallbacks, IInRoomCallbacks
 
 	public override void OnRoomListUpdate(List<RoomInfo> roomList)
 	{
-		// Replaces the stored list with the list from this callback; the shown code never merges
-		// updates.
-		photonRoomList = roomList;
+		// An update holds only the rooms that changed; removed ones are flagged RemovedFromList.
+		foreach (RoomInfo info in roomList)
+		{
+			photonRoomList.RemoveAll(r => r.Name == info.Name);
+			if (!info.RemovedFromList) photonRoomList.Add(info);
+		}
 		RenderRoomList();
 	}
 
@@ -375,6 +380,13 @@ public class Launcher : MonoBehaviourPunCallbacks, IInRoomCallbacks
 	public override void OnCreateRoomFailed(short returnCode, string message)
 	{
 		Debug.LogError("Create room failed " + message);
+		statusText.text = "Matchmaking failed";
+		MenuManager.Instance.RequestMenu("main");
+	}
+
+	public override void OnJoinRoomFailed(short returnCode, string message)
+	{
+		Debug.LogError("Join room failed " + message);
 		statusText.text = "Matchmaking failed";
 		MenuManager.Instance.RequestMenu("main");
 	}

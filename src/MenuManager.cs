@@ -79,6 +79,7 @@ public class MenuManager : MonoBehaviour
 			else if(m.open)
 			{
 				Fluff.DisableCanvasGroup(m.canvasGroup);
+				m.open = false;
 			}
 		}
 	}

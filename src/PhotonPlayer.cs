@@ -20,12 +20,12 @@ public class PhotonPlayer : MonoBehaviour
     /// Absolute Time.time at which the pending respawn fires; only meaningful while dead is true.
     /// </summary>
     private float timeToRespawn;
-    [HideInInspector] public PhotonView PV { get; private set; }
-    [HideInInspector] public PhotonView avatarPV { get; private set; }
-    [HideInInspector] public GameObject avatar { get; private set; }
-    [HideInInspector] public PlayerController avatarController { get; private set; }
+    [field: HideInInspector] public PhotonView PV { get; private set; }
+    [field: HideInInspector] public PhotonView avatarPV { get; private set; }
+    [field: HideInInspector] public GameObject avatar { get; private set; }
+    [field: HideInInspector] public PlayerController avatarController { get; private set; }
     Color localPlayerColor = new Color(1.0f, 148.0f / 255.0f, 71.0f / 255.0f);
-    [HideInInspector] public bool dead { get; private set; }
+    [field: HideInInspector] public bool dead { get; private set; }
 
     void Awake() 
     {

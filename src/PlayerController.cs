@@ -367,9 +367,9 @@ public class PlayerController : MonoBehaviour, IDamagable
                     didInteract = true;
                     interactable.OnInteract();
 
-                    if (lastInteractable != null)
+                    if (interactable != null)
                     {
-                        NotificationManager.Instance.ShowConstantNotification(lastInteractable.GetInteractMessage());
+                        NotificationManager.Instance.ShowConstantNotification(interactable.GetInteractMessage());
                     }
                 }
 

@@ -45,6 +45,7 @@ public class RoomSettingsManager : MonoBehaviourPunCallbacks, IInRoomCallbacks
     public override void OnLeftRoom()
     {
         loadedGameMode = false;
+        cachedGameModeInfo = null;
     }
 
     public override void OnRoomPropertiesUpdate(ExitGames.Client.Photon.Hashtable propertiesThatChanged)

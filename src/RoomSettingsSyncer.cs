@@ -383,8 +383,8 @@ public class RoomSettingsSyncer : MonoBehaviourPunCallbacks
 
     public override void OnPlayerEnteredRoom(Photon.Realtime.Player newPlayer)
     {
-        // Every client rebroadcasts its current tally so the newcomer's buttons reflect existing
-        // votes.
-        PV.RPC("RPC_UpdateMapVotes", RpcTarget.All, GetVoteArray());
+        // The master rebroadcasts its tally so the newcomer's buttons reflect existing votes.
+        if (PhotonNetwork.IsMasterClient)
+            PV.RPC("RPC_UpdateMapVotes", RpcTarget.All, GetVoteArray());
     }
 }

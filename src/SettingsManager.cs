@@ -26,7 +26,7 @@ public class SettingsManager : MonoBehaviour
 	/// Holds the current value of every generic setting keyed by propertyName; other components
 	/// read it directly.
 	/// </summary>
-	[HideInInspector] public Dictionary<string, object> properties { get; private set; }
+	[field: HideInInspector] public Dictionary<string, object> properties { get; private set; }
 	
 	[SerializeField] private AudioMixer masterMixer;
 

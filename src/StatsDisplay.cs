@@ -48,7 +48,7 @@ public class StatsDisplay : MonoBehaviour
             {
                 // toTime stats are stored as whole minutes; 125 minutes is formatted as "2h 5m".
                 System.TimeSpan t = System.TimeSpan.FromMinutes(PlayerPrefs.GetInt(displayStats[i].statName));
-                obj.GetComponent<TMP_Text>().text = string.Format(displayStats[i].format, t.ToString(@"h\h\ m\m"));
+                obj.GetComponent<TMP_Text>().text = string.Format(displayStats[i].format, string.Format("{0}h {1}m", (int)t.TotalHours, t.Minutes));
             }
             else
                 obj.GetComponent<TMP_Text>().text = string.Format(displayStats[i].format, PlayerPrefs.GetInt(displayStats[i].statName));

@@ -48,8 +48,9 @@ public class StickyGoGo : MonoBehaviour
         for (int i = 0; i < cols.Length; i++)
         {
             // Damage is 0; the push is 35 at the centre and falls off linearly to 0 at the radius,
-            // for example 17.5 at 5 units.
-            cols[i].GetComponent<IDamagable>()?.OnTakeDamage(0, -1, "explosion", (cols[i].transform.position - transform.position).normalized * 35 * Mathf.Clamp01(1f - Vector3.Distance(transform.position, cols[i].transform.position) / radius));
+            // for example 17.5 at 5 units. Every client runs this RPC; only the master sends the push.
+            if (PhotonNetwork.IsMasterClient)
+                cols[i].GetComponent<IDamagable>()?.OnTakeDamage(0, -1, "explosion", (cols[i].transform.position - transform.position).normalized * 35 * Mathf.Clamp01(1f - Vector3.Distance(transform.position, cols[i].transform.position) / radius));
         }
 
         Destroy(Instantiate(explosionPrefab, transform.position, Quaternion.identity), 5f);
@@ -61,6 +62,7 @@ public class StickyGoGo : MonoBehaviour
         // One second before detonation the pulse is overridden by a single scale up to 1.
         if (Time.time >= (timeToExplode - 1) && !preExploded)
         {
+            DOTween.Kill(graphicsTransform);
             graphicsTransform.DOScale(1f, 1f).SetEase(Ease.InExpo);
 
             preExploded = true;

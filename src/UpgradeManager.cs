@@ -10,7 +10,7 @@ using TMPro;
 public class UpgradeManager : MonoBehaviour
 {
     public static UpgradeManager Instance;
-    [HideInInspector] public int upgradePoints { get; private set; }
+    [field: HideInInspector] public int upgradePoints { get; private set; }
     [SerializeField] UpgradeInfo[] upgradeInfo;
 
     [SerializeField] GameObject upgradePointsDeathInfoPrefab;

@@ -101,6 +101,7 @@ public class UserDataManager : MonoBehaviour
         // The total is saved up front. The rest of the coroutine only animates from currentExp to
         // targetExp.
         PlayerPrefs.SetInt("exp", targetExp);
+        sessionExp = 0;
 
         int currentLevel = ExpToLevel(currentExp);
 
@@ -161,10 +162,8 @@ public class UserDataManager : MonoBehaviour
             yield return null;
         }
 
-        // Clearing here counts the gain once. The persistent UI and the room's "level" property
-        // then read the saved total.
-        sessionExp = 0;
-
+        // The gain was cleared when saved, so it counts once. The persistent UI and the room's
+        // "level" property then read the saved total.
         UpdatePersistentLevelUI();
 
         if (PhotonNetwork.InRoom)

@@ -148,8 +148,9 @@ public class ExtrasTests
         while (Inspect(a, "ExplosiveBarrel(Clone)").Length == 0) Thread.Sleep(200);
         Do(a, "wait 2");
         var barrel = Inspect(a, "ExplosiveBarrel(Clone)").Single().At;
-        // Alice shoots from across the yard, out of the blast; Bob stands beside the barrel, on its inner side.
-        Walk(a, -Vector3.Normalize(new Vector3(barrel.X, 0, barrel.Z)) * 12, 0.3f);
+        // Alice shoots from 5.5 units, where the blast takes 50 to 75 health once (twice would kill her);
+        // Bob stands beside the barrel, on its inner side.
+        Walk(a, barrel - Vector3.Normalize(new Vector3(barrel.X, 0, barrel.Z)) * 5.5f, 0.3f);
         var line = Vector3.Normalize(new Vector3(barrel.X - Own(a).At.X, 0, barrel.Z - Own(a).At.Z));
         var side = new Vector3(-line.Z, 0, line.X) * 2.5f;
         Walk(b, new[] { barrel + side, barrel - side }.MinBy(p => new Vector2(p.X, p.Z).Length()), 0.3f);
@@ -158,19 +159,23 @@ public class ExtrasTests
         foreach (var g in m.P) g.WaitFor("[sound] ExplosiveBarrel(Clone): fuse");
         // The explosion lasts five seconds: sparks only where fancyParticles is on.
         foreach (var g in m.P) g.WaitFor("[sound] Explosion(Clone): explosion", 5);
+        Assert.Matches(@"HealthText: [1-9]\d?\n", a.Look());
         Assert.NotEmpty(Inspect(a, "Explosion(Clone)/Sparks"));
         Assert.Empty(Inspect(b, "Explosion(Clone)/Sparks"));
         Shows(b, "Killed by Alice");
         Assert.Contains("text Killer: Alice\nimage Weapon: explosion #FFFFFF\ntext Victim: Bob", a.Look());
         Assert.Empty(Inspect(b, "ExplosiveBarrel(Clone)"));
 
-        // The blast may have broken a pot already: Alice breaks the one nearest her from close by.
+        // The blast may have hit a pot: Alice breaks one out of its reach (30 health) with two shots of 20.
         var pots = Inspect(b, "Pot");
-        var pot = pots.MinBy(p => Vector3.Distance(p.At, Own(a).At)).At;
+        var pot = pots.Where(p => Vector3.Distance(p.At, barrel) > 8).MinBy(p => Vector3.Distance(p.At, Own(a).At)).At;
         int cracks = Regex.Matches(b.Output, "Pot: crack").Count, shatters = Regex.Matches(b.Output, "Pot: shatter").Count;
         Walk(a, pot, 1.5f);
         Face(a, pot);
-        Do(a, "key Mouse0", "wait 0.3", "key Mouse0", "wait 0.3");
+        int shattered = Regex.Matches(a.Output, "Pot: shatter").Count;
+        Do(a, "key Mouse0", "wait 0.3");
+        Assert.Equal(shattered, Regex.Matches(a.Output, "Pot: shatter").Count);
+        Do(a, "key Mouse0", "wait 0.3");
         b.WaitFor("[sound] Pot: crack", times: cracks + 1);
         b.WaitFor("[sound] Pot: shatter", times: shatters + 1);
         Assert.Equal(pots.Length - 1, Inspect(b, "Pot").Length);

@@ -128,8 +128,8 @@ public class LobbyTests
     [Fact]
     public void ListsRoomsJoinsAndDropsClosedRooms()
     {
-        using var p = new Players("Anna", "Ben");
-        var (games, a, b) = (p.All, p.All[0], p.All[1]);
+        using var p = new Players("Anna", "Ben", "Cleo");
+        var (games, a, b) = (p.All.Take(2).ToList(), p.All[0], p.All[1]);
         Create(a, "r1");
         b.Send("click Find Match");
         Until(b, "button Join \"r1\"\ntext Players: 1/10\ntext Status: (WaitingForPlayers|InLobby)");
@@ -144,8 +144,28 @@ public class LobbyTests
         Until(b, "Status: Connected to Lobby");
         b.Send("click Find Match");
         Until(b, "text Players: 1/10");
+        // A room created now comes alone in the update; the listed one stays.
+        Create(p.All[2], "r2");
+        Assert.Contains("button Join \"r1\"", Until(b, "button Join \"r2\""));
         a.Send("click Leave Match");
         Until(b, "button Join \"r1\"", gone: true);
+        Until(b, "button Join \"r2\"");
+    }
+
+    [Fact]
+    public void JoiningARoomThatClosedMeanwhileFailsBackToTheMenu()
+    {
+        using var p = new Players("Anna");
+        using var slow = new SlowLink(p.Server.Address, 1);
+        var (a, b) = (p.All[0], p.Keep(Start(slow.Address, new[] { "Ben" })[0]));
+        Create(a, "r1");
+        b.Send("click Find Match");
+        Until(b, "button Join \"r1\"");
+        // The room is gone on the server; Ben hears of it a second later, after his click.
+        a.Send("click Leave Match");
+        Until(a, "button FindMatch \"Find Match\"");
+        b.Send("click r1");
+        Assert.Contains("button CreateMatch \"Create Match\"", Until(b, "Status: Matchmaking failed"));
     }
 
     [Fact]

@@ -96,6 +96,13 @@ public class MenuTests
         Assert.True(Run(5, () => links.expText.text == "3700/4096xp"));
         Assert.Equal(("7", "3700/4096xp"), (links.persistentLevelText.text, links.persistentExpText.text));
         Assert.InRange(links.persistentExpBarImage.fillAmount, 0.58f, 0.59f);
+        // A gain whose animation a new load cuts short is counted once.
+        UserDataManager.Instance.GainSessionExp(100);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(1);
+        Run(0.2f, () => false);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(1);
+        Run(0.2f, () => false);
+        Assert.Equal(3800, PlayerPrefs.GetInt("exp"));
     }
 
     [Fact]
