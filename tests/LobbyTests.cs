@@ -166,6 +166,8 @@ public class LobbyTests
         Until(a, "button FindMatch \"Find Match\"");
         b.Send("click r1");
         Assert.Contains("button CreateMatch \"Create Match\"", Until(b, "Status: Matchmaking failed"));
+        b.Send("click Find Match", "wait 1");
+        Assert.DoesNotContain("r1", Until(b, "Title: Matches"));
     }
 
     [Fact]

@@ -270,7 +270,8 @@ namespace Photon.Pun
                     Call(t => t.OnJoinedLobby());
                     break;
                 case Op.RoomList:
-                    if (state != State.JoinedLobby) break;
+                    // The lobby's updates go on while a join from it waits for its answer.
+                    if (state != State.JoinedLobby && state != State.Joining) break;
                     List<RoomInfo> list = ((object[])f[1]).Select(e => ToRoomInfo((object[])e)).ToList();
                     Call(t => t.OnRoomListUpdate(list));
                     break;
