@@ -367,10 +367,7 @@ public class PlayerController : MonoBehaviour, IDamagable
                     didInteract = true;
                     interactable.OnInteract();
 
-                    if (interactable != null)
-                    {
-                        NotificationManager.Instance.ShowConstantNotification(interactable.GetInteractMessage());
-                    }
+                    NotificationManager.Instance.ShowConstantNotification(interactable.GetInteractMessage());
                 }
 
                 lastInteractable = interactable;
