@@ -355,10 +355,7 @@ public class PlayerController : MonoBehaviour, IDamagable
             {
                 if (!wasInteractable)
                 {
-                    if (!wasInteractable)
-                    {
-                        NotificationManager.Instance.ShowConstantNotification(interactable.GetInteractMessage());
-                    }
+                    NotificationManager.Instance.ShowConstantNotification(interactable.GetInteractMessage());
                     wasInteractable = true;
                 }
 
@@ -542,12 +539,12 @@ public class PlayerController : MonoBehaviour, IDamagable
 
     void EndReload()
     {
-        float extraAmmoToReload = items[itemIndex].info.magazineSize;
-        float multi = extraAmmoToReload * RoomSettingsManager.Instance.GetFloatRoomSetting("rs.ammoMultiplier");
-        extraAmmoToReload = Mathf.CeilToInt(multi);
-        extraAmmoToReload = Mathf.Clamp(extraAmmoToReload, 0, items[itemIndex].ammo + items[itemIndex].totalAmmo);
-        items[itemIndex].totalAmmo -= (int)extraAmmoToReload - items[itemIndex].ammo;
-        items[itemIndex].ammo = Mathf.CeilToInt(extraAmmoToReload);
+        float reloadedAmmo = items[itemIndex].info.magazineSize;
+        float multi = reloadedAmmo * RoomSettingsManager.Instance.GetFloatRoomSetting("rs.ammoMultiplier");
+        reloadedAmmo = Mathf.CeilToInt(multi);
+        reloadedAmmo = Mathf.Clamp(reloadedAmmo, 0, items[itemIndex].ammo + items[itemIndex].totalAmmo);
+        items[itemIndex].totalAmmo -= (int)reloadedAmmo - items[itemIndex].ammo;
+        items[itemIndex].ammo = Mathf.CeilToInt(reloadedAmmo);
         AmmoUpdate();
         OnReloadOver();
     }
@@ -624,8 +621,7 @@ public class PlayerController : MonoBehaviour, IDamagable
         bool hitOccurred = false;
         for (int i = 0; i < items[itemIndex].info.shots; i++)
         {
-            var ray = cam.ViewportPointToRay((Vector3.right + Vector3.up) * 0.5f);
-            var shootRay = ray;
+            var shootRay = cam.ViewportPointToRay((Vector3.right + Vector3.up) * 0.5f);
             var newDirection = shootRay.direction;
             Vector3 randomDirection = UnityEngine.Random.insideUnitSphere * bulletSpread * 0.0053f;
             newDirection.x += randomDirection.x;
@@ -634,7 +630,7 @@ public class PlayerController : MonoBehaviour, IDamagable
             shootRay.direction = newDirection;
 
             PV.RPC("RPC_Fire", RpcTarget.All, itemIndex, shootRay.direction, i);
-            var hits = Physics.RaycastAll(shootRay.origin, shootRay.direction, 500f, (int)items[itemIndex].info.projectileColliderMask);
+            var hits = Physics.RaycastAll(shootRay.origin, shootRay.direction, 500f, items[itemIndex].info.projectileColliderMask);
             Array.Sort(hits, (x, y) => x.distance.CompareTo(y.distance));
             if (hits.Length != 0)
             {
@@ -672,19 +668,17 @@ public class PlayerController : MonoBehaviour, IDamagable
             SuccessfulHit();
             PlayerPrefs.SetInt("totalShotsHit", PlayerPrefs.GetInt("totalShotsHit") + 1);
 
-            int k = 0;
-            int h = 0;
+            int totalDamage = 0;
 
             foreach (var damagable in damageDealt.Keys)
             {
                 int dmg = damageDealt[damagable];
                 damagable.OnTakeDamage(dmg, photonPlayer.PV.ViewID, items[itemIndex].info.deathSpriteName, Vector3.zero);
 
-                k += dmg;
-                h++;
+                totalDamage += dmg;
             }
 
-            PlayerPrefs.SetInt("totalDamageGiven", PlayerPrefs.GetInt("totalDamageGiven") + k);
+            PlayerPrefs.SetInt("totalDamageGiven", PlayerPrefs.GetInt("totalDamageGiven") + totalDamage);
         }
 
         if (!(items[itemIndex].ammo > 0))
@@ -888,9 +882,9 @@ public class PlayerController : MonoBehaviour, IDamagable
                 }
                 else
                 {
-                    GameObject cam = Instantiate(deathCameraPrefab, cameraHolder.transform.position, cameraHolder.transform.rotation);
-                    cam.GetComponent<DeathCameraController>().AssignTarget(damager.avatar.transform);
-                    Destroy(cam, 5);
+                    GameObject deathCamera = Instantiate(deathCameraPrefab, cameraHolder.transform.position, cameraHolder.transform.rotation);
+                    deathCamera.GetComponent<DeathCameraController>().AssignTarget(damager.avatar.transform);
+                    Destroy(deathCamera, 5);
                 }
             }
             else // If the photonview is null, (for example a user disconnected) it means the world killed the player
