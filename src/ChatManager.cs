@@ -150,9 +150,9 @@ public class ChatManager : MonoBehaviour, IChatClientListener
     {
         chatClient.Subscribe(channel);
 
-        ChatChannel channelD = new ChatChannel(channel, Instantiate(chatViewPrefab, chatViewContainer).GetComponent<ChatScrollView>(), Instantiate(chatTabPrefab, chatTabContainer).GetComponent<ChatTabButton>());
-        chatChannels.Add(channelD);
-        channelD.chatTab.AssignChat(channelD.channel);
+        ChatChannel newChannel = new ChatChannel(channel, Instantiate(chatViewPrefab, chatViewContainer).GetComponent<ChatScrollView>(), Instantiate(chatTabPrefab, chatTabContainer).GetComponent<ChatTabButton>());
+        chatChannels.Add(newChannel);
+        newChannel.chatTab.AssignChat(newChannel.channel);
         SetTargetChannel(channel);
 
         SendSystemMessage(string.Format("{0} Joined", UserDataManager.Username), channel);

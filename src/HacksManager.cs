@@ -75,16 +75,16 @@ public class HacksManager : MonoBehaviour
     /// <summary>
     /// Adds the hackable and a display for it; returns its index.
     /// </summary>
-    public int RegisterHackable(GameObject obj)
+    public int RegisterHackable(GameObject hackable)
     {
-        hackableObjects.Add(obj);
+        hackableObjects.Add(hackable);
         uiDisplayObjects.Add(Instantiate(hackUIDisplayPrefab, hackUIDisplayContainer).GetComponent<Image>());
         return hackableObjects.Count - 1;
     }
 
-    public void DeregisterHackable(GameObject obj)
+    public void DeregisterHackable(GameObject hackable)
     {
-        int i = hackableObjects.IndexOf(obj);
+        int i = hackableObjects.IndexOf(hackable);
         Destroy(uiDisplayObjects[i].gameObject);
         hackableObjects.RemoveAt(i);
         uiDisplayObjects.RemoveAt(i);

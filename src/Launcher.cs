@@ -237,20 +237,20 @@ public class Launcher : MonoBehaviourPunCallbacks, IInRoomCallbacks
 		if (readyCount >= minReadyPlayers || (readyCount > 0 && playerList.Count < minReadyPlayers))
 		{
 			// More ready players shorten the wait: with 3 of 4 ready, 30 - 0.75 * 30 = 7.5 s.
-			float localCountdownTime = Time.time + 30f - (float) readyCount / playerList.Count * 30f;
+			float newStartTime = Time.time + 30f - (float) readyCount / playerList.Count * 30f;
 
 			if (countingDown)
 			{
 				// A running countdown is only ever shortened, never pushed back by a later change.
-				if (localCountdownTime < timeToStartGame)
+				if (newStartTime < timeToStartGame)
 				{
-					timeToStartGame = localCountdownTime;
+					timeToStartGame = newStartTime;
 				}
 			}
 			else
 			{
 				countingDown = true;
-				timeToStartGame = localCountdownTime;
+				timeToStartGame = newStartTime;
 			}
 			
 			SetStatus(RoomStatus.StartingSoon);

@@ -45,12 +45,10 @@ public class PhotonRoom : MonoBehaviourPunCallbacks
 
         // we are in a play scene
 
-        int index = 0;
         foreach (Player player in PhotonNetwork.CurrentRoom.Players.Values) { 
             // Each client gets every call but only creates its own session object, so every player
             // spawns exactly once.
             PV.RPC("RPC_CreatePlayer", RpcTarget.All, player);
-            index++;
         }
     }
 
@@ -91,9 +89,9 @@ public class PhotonRoom : MonoBehaviourPunCallbacks
 
         // Players joining a match already running spawn straight away; otherwise spawning is left
         // to the scene-load RPCs.
-        RoomStatus value = (RoomStatus) PhotonNetwork.CurrentRoom.CustomProperties["status"];
+        RoomStatus status = (RoomStatus) PhotonNetwork.CurrentRoom.CustomProperties["status"];
 
-        if (value == RoomStatus.Started) { 
+        if (status == RoomStatus.Started) { 
             RPC_CreatePlayer(PhotonNetwork.LocalPlayer);
         }
     }

@@ -89,7 +89,7 @@ public class RoomSettingsSyncer : MonoBehaviourPunCallbacks
     {
         // Keys are copied into an array first because setting control values below fires
         // OnSettingChanged, which can write room properties while this loop runs.
-        object[] roomProperties = ((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties.Keys.ToArray<object>();
+        object[] roomProperties = PhotonNetwork.CurrentRoom.CustomProperties.Keys.ToArray();
         // The cast to string assumes every room property key is a string; a non-string key would
         // throw here.
         foreach (string property in roomProperties)
@@ -100,15 +100,15 @@ public class RoomSettingsSyncer : MonoBehaviourPunCallbacks
                 {
                     if(settings[i].slider)
                     {
-                        settings[i].slider.value = Convert.ToInt32(((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties[property]);
+                        settings[i].slider.value = Convert.ToInt32(PhotonNetwork.CurrentRoom.CustomProperties[property]);
                     }
                     else if(settings[i].toggle)
                     {
-                        settings[i].toggle.isOn = Convert.ToBoolean(((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties[property]);
+                        settings[i].toggle.isOn = Convert.ToBoolean(PhotonNetwork.CurrentRoom.CustomProperties[property]);
                     }
                     else if(settings[i].dropdown)
                     {
-                        settings[i].dropdown.value = Convert.ToInt32(((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties[property]);
+                        settings[i].dropdown.value = Convert.ToInt32(PhotonNetwork.CurrentRoom.CustomProperties[property]);
                     }
                     // Property names are treated as unique, so only the first setting with a
                     // matching name is updated.
@@ -332,14 +332,14 @@ public class RoomSettingsSyncer : MonoBehaviourPunCallbacks
             i++;
         }
 
-        int mapsWithvoteIndex = 0;
+        int mapIndex = 0;
         List<int> mapsWithVoteIndexes = new List<int>();
         foreach(MapButton button in mapButtons)
         {
             // Collects every map tied for the top count; e.g. votes {2,0,2} give candidates {0,2}.
             if (button.votes >= highestVotes)
-                mapsWithVoteIndexes.Add(mapsWithvoteIndex);
-            mapsWithvoteIndex++;
+                mapsWithVoteIndexes.Add(mapIndex);
+            mapIndex++;
         }
 
         if (PhotonNetwork.IsMasterClient)
