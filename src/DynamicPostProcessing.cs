@@ -41,7 +41,7 @@ public class DynamicPostProcessing : MonoBehaviour
     {
         // t runs from 1 right after damage down to 0 once dyingTime seconds have passed, e.g.
         // 0.25s after a hit t is 0.75.
-        float t = Mathf.Clamp01((dyingTime-DamageTime())/dyingTime);
+        float t = Mathf.Clamp01((dyingTime-TimeSinceDamaged())/dyingTime);
         
         dyingPPV.weight = postProcessingCurve.Evaluate(t);
         
@@ -51,7 +51,7 @@ public class DynamicPostProcessing : MonoBehaviour
         masterMixer.SetFloat("lowpassWet", audioCurve.Evaluate(t)*80f-80f);
     }
 
-    private float DamageTime()
+    private float TimeSinceDamaged()
     {
         return Time.time-lastTimeDamaged;
     }

@@ -34,8 +34,8 @@ public class GameManager : MonoBehaviourPunCallbacks
     private PhotonView PV;
     private double timeJoined;
 
-    private float nextTimeToCreatExplosiveBarrel;
-    private float nextTimeToCreatStickyGoGo;
+    private float nextTimeToCreateExplosiveBarrel;
+    private float nextTimeToCreateStickyGoGo;
 
     public delegate void Callback();
 
@@ -66,17 +66,17 @@ public class GameManager : MonoBehaviourPunCallbacks
     {
         // Only the master client spawns hazards, and only while the room setting enables them; the
         // next spawn time is read from room settings each time.
-        if (Time.time >= nextTimeToCreatExplosiveBarrel && PhotonNetwork.IsMasterClient && (bool) PhotonNetwork.CurrentRoom.CustomProperties["rs.barrelpocalypse"])
+        if (Time.time >= nextTimeToCreateExplosiveBarrel && PhotonNetwork.IsMasterClient && (bool) PhotonNetwork.CurrentRoom.CustomProperties["rs.barrelpocalypse"])
         {
             // Spawns at a random x and z inside the world bounds at the height of the first bound.
             PhotonNetwork.Instantiate("PhotonPrefabs/ExplosiveBarrel", new Vector3(Random.Range(WorldInfo.Instance.worldBounds1.x, WorldInfo.Instance.worldBounds2.x), WorldInfo.Instance.worldBounds1.y, Random.Range(WorldInfo.Instance.worldBounds1.z, WorldInfo.Instance.worldBounds2.z)), Random.rotation);
-            nextTimeToCreatExplosiveBarrel = Time.time+(float) PhotonNetwork.CurrentRoom.CustomProperties["rs.barrelBetweenTime"];
+            nextTimeToCreateExplosiveBarrel = Time.time+(float) PhotonNetwork.CurrentRoom.CustomProperties["rs.barrelBetweenTime"];
         }
 
-        if (Time.time >= nextTimeToCreatStickyGoGo && PhotonNetwork.IsMasterClient && (bool) PhotonNetwork.CurrentRoom.CustomProperties["rs.stickygogo"])
+        if (Time.time >= nextTimeToCreateStickyGoGo && PhotonNetwork.IsMasterClient && (bool) PhotonNetwork.CurrentRoom.CustomProperties["rs.stickygogo"])
         {
             PhotonNetwork.Instantiate("PhotonPrefabs/StickyGoGo", new Vector3(Random.Range(WorldInfo.Instance.worldBounds1.x, WorldInfo.Instance.worldBounds2.x), WorldInfo.Instance.worldBounds1.y, Random.Range(WorldInfo.Instance.worldBounds1.z, WorldInfo.Instance.worldBounds2.z)), Random.rotation);
-            nextTimeToCreatStickyGoGo = Time.time+(float) PhotonNetwork.CurrentRoom.CustomProperties["rs.stickygogoBetweenTime"];
+            nextTimeToCreateStickyGoGo = Time.time+(float) PhotonNetwork.CurrentRoom.CustomProperties["rs.stickygogoBetweenTime"];
         }
 
         if (timing)
@@ -221,8 +221,8 @@ public class GameManager : MonoBehaviourPunCallbacks
                         if (PhotonNetwork.CurrentRoom.PlayerCount > 2)
                         {
                             // Gain session exp
-                            float min = (float) (PhotonNetwork.Time - timeJoined) / 60;
-                            UserDataManager.Instance.GainSessionExp(50*(PhotonNetwork.CurrentRoom.PlayerCount-1) + 50*Mathf.RoundToInt(min));
+                            float minutesPlayed = (float) (PhotonNetwork.Time - timeJoined) / 60;
+                            UserDataManager.Instance.GainSessionExp(50*(PhotonNetwork.CurrentRoom.PlayerCount-1) + 50*Mathf.RoundToInt(minutesPlayed));
                         }
                     }
                     else
@@ -260,8 +260,8 @@ public class GameManager : MonoBehaviourPunCallbacks
                         if (PhotonNetwork.CurrentRoom.PlayerCount > 2)
                         {
                             // Gain session exp
-                            float min = (float) (PhotonNetwork.Time - timeJoined) / 60;
-                            UserDataManager.Instance.GainSessionExp(50*(PhotonNetwork.CurrentRoom.PlayerCount-1) + 50*Mathf.RoundToInt(min));
+                            float minutesPlayed = (float) (PhotonNetwork.Time - timeJoined) / 60;
+                            UserDataManager.Instance.GainSessionExp(50*(PhotonNetwork.CurrentRoom.PlayerCount-1) + 50*Mathf.RoundToInt(minutesPlayed));
                         }
                     }
                     else

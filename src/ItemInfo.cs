@@ -1,11 +1,11 @@
 using UnityEngine;
 
+/// <summary>
+/// Shared stats of one weapon or item, edited as an asset and read by every Item using it.
+/// </summary>
 [CreateAssetMenu(fileName = "ItemInfo")]
 public class ItemInfo : ScriptableObject
 {
-    /// <summary>
-    /// Shared stats of one weapon or item, edited as an asset and read by every Item using it.
-    /// </summary>
     public ItemType type;
 
     public float movementSpreadMultiplier = 1.0f;

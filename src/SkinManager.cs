@@ -39,9 +39,8 @@ public class SkinManager : MonoBehaviour
         SetSkin(PlayerPrefs.GetInt("skin"));
         SetDeathEffect(PlayerPrefs.GetInt("deathEffect"));
 
-        // This local counter shadows the field, so the stored selection is unaffected; it only
-        // advances for skins that get a button.
-        int skinIndex = 0;
+        // The button index only advances for skins that get a button.
+        int skinButtonIndex = 0;
         foreach (Skin skin in skins)
         {
             // Skins flagged requiresAllAchievements get no button unless StatsDisplay has already
@@ -52,19 +51,19 @@ public class SkinManager : MonoBehaviour
                     continue;
             }
 
-            ResponseButton obj = Instantiate(responseButtonPrefab, MainMenuLinks.Instance.skinContainer).GetComponent<ResponseButton>();
-            obj.AssignResponse(SetSkin, skinIndex, skin.icon ? skin.icon : skin.mat.mainTexture, false, 0);
-            skinIndex++;
+            ResponseButton button = Instantiate(responseButtonPrefab, MainMenuLinks.Instance.skinContainer).GetComponent<ResponseButton>();
+            button.AssignResponse(SetSkin, skinButtonIndex, skin.icon ? skin.icon : skin.mat.mainTexture, false, 0);
+            skinButtonIndex++;
         }
 
-        int deathEffectIndex = 0;
+        int effectButtonIndex = 0;
         foreach (DeathEffect deathEffect in deathEffects)
         {
-            ResponseButton obj = Instantiate(responseButtonPrefab, MainMenuLinks.Instance.deathEffectContainer).GetComponent<ResponseButton>();
+            ResponseButton button = Instantiate(responseButtonPrefab, MainMenuLinks.Instance.deathEffectContainer).GetComponent<ResponseButton>();
             // The button is marked locked when the player's level is below the effect's level; its
             // index is still passed.
-            obj.AssignResponse(SetDeathEffect, deathEffectIndex, deathEffect.icon, UserDataManager.Instance.GetLevel() < deathEffect.level, deathEffect.level);
-            deathEffectIndex++;
+            button.AssignResponse(SetDeathEffect, effectButtonIndex, deathEffect.icon, UserDataManager.Instance.GetLevel() < deathEffect.level, deathEffect.level);
+            effectButtonIndex++;
         }
     }
 
@@ -126,7 +125,7 @@ public class SkinManager : MonoBehaviour
         }
 
         deathEffectPreviewIndex = index;
-        GameObject obj = Instantiate(deathEffects[index].prefab, MainMenuLinks.Instance.deathEffectPreviewHolder);
+        GameObject preview = Instantiate(deathEffects[index].prefab, MainMenuLinks.Instance.deathEffectPreviewHolder);
 
         // destroyLoop effects are respawned after loopTime seconds; the others are kept alive by
         // setting every particle system to loop.
@@ -138,7 +137,7 @@ public class SkinManager : MonoBehaviour
         {
             timeToRestartDeathEffect = -1;
 
-            ParticleSystem[] particleSystems = obj.GetComponentsInChildren<ParticleSystem>();
+            ParticleSystem[] particleSystems = preview.GetComponentsInChildren<ParticleSystem>();
             foreach (var ps in particleSystems)
             {
                 ps.loop = true;

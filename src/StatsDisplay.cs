@@ -43,22 +43,22 @@ public class StatsDisplay : MonoBehaviour
 
         for (int i = 0; i < displayStats.Length; i++)
         {
-            GameObject obj = Instantiate(statTextPrefab, statContainer);
+            GameObject statText = Instantiate(statTextPrefab, statContainer);
             if (displayStats[i].toTime)
             {
                 // toTime stats are stored as whole minutes; 125 minutes is formatted as "2h 5m".
                 System.TimeSpan t = System.TimeSpan.FromMinutes(PlayerPrefs.GetInt(displayStats[i].statName));
-                obj.GetComponent<TMP_Text>().text = string.Format(displayStats[i].format, string.Format("{0}h {1}m", (int)t.TotalHours, t.Minutes));
+                statText.GetComponent<TMP_Text>().text = string.Format(displayStats[i].format, string.Format("{0}h {1}m", (int)t.TotalHours, t.Minutes));
             }
             else
-                obj.GetComponent<TMP_Text>().text = string.Format(displayStats[i].format, PlayerPrefs.GetInt(displayStats[i].statName));
+                statText.GetComponent<TMP_Text>().text = string.Format(displayStats[i].format, PlayerPrefs.GetInt(displayStats[i].statName));
         }
 
         int achievementsCompleted = 0;
         for (int i = 0; i < achievements.Length; i++)
         {
-            GameObject obj = Instantiate(achievementItemPrefab, achievementContainer);
-            obj.GetComponent<AchievementItem>().SetUp(((AchievementObject)achievements[i]));
+            GameObject achievementItem = Instantiate(achievementItemPrefab, achievementContainer);
+            achievementItem.GetComponent<AchievementItem>().SetUp(((AchievementObject)achievements[i]));
 
             // An achievement counts as completed once the stat reaches its amount; equal counts.
             if (!(PlayerPrefs.GetInt(((AchievementObject)achievements[i]).statName) < ((AchievementObject)achievements[i]).amount))
@@ -75,10 +75,10 @@ public class StatsDisplay : MonoBehaviour
 
         for (int i = 0; i < displayDivideStats.Length; i++)
         {
-            GameObject obj = Instantiate(statTextPrefab, statContainer);
+            GameObject statText = Instantiate(statTextPrefab, statContainer);
             // The divisor is at least 1, so a stat B of 0 gives A times the multiplier instead of
             // dividing by zero; for A=10, B=4 and multiplier 1 the result is 2.5.
-            obj.GetComponent<TMP_Text>().text = string.Format(displayDivideStats[i].format, ((PlayerPrefs.GetInt(displayDivideStats[i].statNameA) / Mathf.Max(PlayerPrefs.GetInt(displayDivideStats[i].statNameB), 1f)) * displayDivideStats[i].multiplier).ToString(displayDivideStats[i].toStringFormat));
+            statText.GetComponent<TMP_Text>().text = string.Format(displayDivideStats[i].format, ((PlayerPrefs.GetInt(displayDivideStats[i].statNameA) / Mathf.Max(PlayerPrefs.GetInt(displayDivideStats[i].statNameB), 1f)) * displayDivideStats[i].multiplier).ToString(displayDivideStats[i].toStringFormat));
         }
     }
 }

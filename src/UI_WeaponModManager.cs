@@ -27,8 +27,8 @@ public class UI_WeaponModManager : MonoBehaviour
     {
         for (int i = 0; i < moddableWeapons.Length; i++)
         {
-            Transform trans = Instantiate(weaponButtonPrefab, weaponButtonContainer);
-            trans.GetComponent<UI_WeaponButton>().SetUp(this, moddableWeapons[i].item, i);
+            Transform weaponButton = Instantiate(weaponButtonPrefab, weaponButtonContainer);
+            weaponButton.GetComponent<UI_WeaponButton>().SetUp(this, moddableWeapons[i].item, i);
         }
         // Weapon 0 is shown first, so moddableWeapons must not be empty.
         SetCurrentWeapon(0);

@@ -83,8 +83,8 @@ public class UpgradeManager : MonoBehaviour
 
         if (changedPoints != 0)
         {
-            GameObject infoObj = Instantiate(upgradePointsDeathInfoPrefab, Links.Instance.deathInfoContainer);
-            infoObj.transform.GetChild(0).GetComponent<TMP_Text>().text = string.Format("<color=red>-{0}</color> <color=white>({1})</color>", changedPoints, upgradePoints);
+            GameObject pointsInfoObj = Instantiate(upgradePointsDeathInfoPrefab, Links.Instance.deathInfoContainer);
+            pointsInfoObj.transform.GetChild(0).GetComponent<TMP_Text>().text = string.Format("<color=red>-{0}</color> <color=white>({1})</color>", changedPoints, upgradePoints);
         }
         
         // Stat info
@@ -104,9 +104,9 @@ public class UpgradeManager : MonoBehaviour
         if (index != -1)
         {
             UpgradeStat(index, -1);
-            GameObject infoObj2 = Instantiate(upgradeStatsDeathInfoPrefab, Links.Instance.deathInfoContainer);
-            infoObj2.transform.GetChild(0).GetComponent<TMP_Text>().text = "-1";
-            infoObj2.transform.GetChild(1).GetComponent<TMP_Text>().text = string.Format("{0} ({1})", upgradeInfo[index].title, upgradeInfo[index].upgradedAmount);
+            GameObject statInfoObj = Instantiate(upgradeStatsDeathInfoPrefab, Links.Instance.deathInfoContainer);
+            statInfoObj.transform.GetChild(0).GetComponent<TMP_Text>().text = "-1";
+            statInfoObj.transform.GetChild(1).GetComponent<TMP_Text>().text = string.Format("{0} ({1})", upgradeInfo[index].title, upgradeInfo[index].upgradedAmount);
 
             onStatUpgraded(index, upgradeInfo[index].upgradedAmount);
         }

@@ -72,7 +72,7 @@ public class UserDataManager : MonoBehaviour
 
         // Fill is the progress inside the current level. For 100 exp the player is level 1 (64 to
         // 256), so (100-64)/(256-64) ≈ 0.19.
-        MainMenuLinks.Instance.persistentExpBarImage.fillAmount = (float)(currentExp - levelExp) / (float)(nextLevelExp - levelExp);
+        MainMenuLinks.Instance.persistentExpBarImage.fillAmount = (float)(currentExp - levelExp) / (nextLevelExp - levelExp);
     }
 
     void OnSceneLoaded(Scene scene, LoadSceneMode mode)
